@@ -8,6 +8,7 @@ using New.PokerUtil;
 using New.PokerCommon.Net.Interface;
 using New.PokerCommon.Net.Proxy;
 using UnityEngine;
+using Object = System.Object;
 
 namespace New.PokerCommon.Net
 {
@@ -160,7 +161,7 @@ namespace New.PokerCommon.Net
       {
         // 不启动代理  链接不上
         m_bConnect = false;
-        SocketStatusInfo statusInfo = new SocketStatusInfo(SocketDetailStatusName.socketNotLink,
+        SocketStatusInfo statusInfo = new SocketStatusInfo(SocketStatusInfo.SOCKET_NOT_LINK,
             new SocketDetailInfo("代理模式:"+ m_bEnabledProxy.ToString()+"连接失败"+m_strCurProxyIp+":"+ m_iCurProxyPort.ToString(), 0, ""));
         m_queSocketExp.Enqueue(statusInfo);
       }
@@ -209,7 +210,7 @@ namespace New.PokerCommon.Net
         }
         else
         {
-            SocketStatusInfo statusInfo = new SocketStatusInfo(SocketDetailStatusName.socketLinkSuccess, m_strIp + ":" + m_iPort.ToString());
+            SocketStatusInfo statusInfo = new SocketStatusInfo(SocketStatusInfo.SOCKET_LINK_SUCCESS, m_strIp + ":" + m_iPort.ToString());
             m_queSocketExp.Enqueue(statusInfo);
         }
     }
@@ -474,7 +475,7 @@ namespace New.PokerCommon.Net
         if (1 == iIsSuccess)
         {
           SocketStatusInfo statusInfo
-              = new SocketStatusInfo(SocketDetailStatusName.socketLinkSuccess,
+              = new SocketStatusInfo(SocketStatusInfo.SOCKET_LINK_SUCCESS,
                           m_strCurProxyIp + ":" + m_iCurProxyPort.ToString()+",代理模式:"+m_bEnabledProxy.ToString());
           m_queSocketExp.Enqueue(statusInfo);
           // Receiving restarts only after success. After a failure nothing more is read, and the
@@ -487,7 +488,7 @@ namespace New.PokerCommon.Net
         else if (0 == iIsSuccess)
         {
           SocketStatusInfo statusInfo
-              = new SocketStatusInfo(SocketDetailStatusName.socketNotLink,
+              = new SocketStatusInfo(SocketStatusInfo.SOCKET_NOT_LINK,
                           new SocketDetailInfo("代理连接目标失败,信息:"+m_strCurProxyIp+":"+ m_iCurProxyPort.ToString(), 0, ""));
             m_queSocketExp.Enqueue(statusInfo);
             return true;
@@ -502,7 +503,7 @@ namespace New.PokerCommon.Net
       // here.
       if (m_bConnect)
       {
-                SocketStatusInfo statusInfo = new SocketStatusInfo(SocketDetailStatusName.socketNotLink,
+                SocketStatusInfo statusInfo = new SocketStatusInfo(SocketStatusInfo.SOCKET_NOT_LINK,
                             new SocketDetailInfo("异常关闭", 0, ""));
                 m_queSocketExp.Enqueue(statusInfo);
         
@@ -552,7 +553,7 @@ namespace New.PokerCommon.Net
       m_strCurProxyIp = "";
       m_iCurProxyPort = 0;
 
-      SocketStatusInfo statusInfo = new SocketStatusInfo(SocketDetailStatusName.socketNormal, m_strIp + ":" + m_iPort.ToString());
+      SocketStatusInfo statusInfo = new SocketStatusInfo(SocketStatusInfo.SOCKET_NORMAL, m_strIp + ":" + m_iPort.ToString());
       m_queSocketExp.Enqueue(statusInfo);
     }
     // 移除当前链接的异步回调
@@ -580,7 +581,7 @@ namespace New.PokerCommon.Net
         m_strCurProxyIp = m_lisProxyIp[m_iCurProxyIndex];
         // The port list must be at least as long as the ip list, with matching indexes.
         m_iCurProxyPort = m_lisProxyPort[m_iCurProxyIndex];
-        SocketStatusInfo proxyInfo = new SocketStatusInfo(SocketDetailStatusName.socketProxy,
+        SocketStatusInfo proxyInfo = new SocketStatusInfo(SocketStatusInfo.SOCKET_PROXY,
                     m_strCurProxyIp + ":" + m_iCurProxyPort.ToString());
         m_queSocketExp.Enqueue(proxyInfo);
         

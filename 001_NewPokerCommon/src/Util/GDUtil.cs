@@ -1,5 +1,4 @@
 using New.PokerCommon.Model.GlobalData;
-using New.PokerCommon.Model.Interface;
 using System;
 using System.Collections.Generic;
 

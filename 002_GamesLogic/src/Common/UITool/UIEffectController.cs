@@ -1,6 +1,7 @@
 namespace Common.UITool {
     using System.Collections.Generic;
     using System.Linq;
+    using Games_Logic.Common.UITool;
     using Games_Logic.Common.UITool.UIParticle;
     using Spine.Unity;
     using UnityEngine;
