@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using New.PokerCommon.Net.Interface;
 using New.PokerCommon.MsgIntercept.Interface;
 using New.PokerCommon.Net.JJImpl;
 using New.PokerUtil;
@@ -73,5 +77,61 @@ namespace NewPoker.Tests
         public string GetKey() => m_strKey;
 
         public List<object> Of(string strMsg) => Inside.FindAll(kv => kv.Key == strMsg).ConvertAll(kv => kv.Value);
+    }
+
+    public static class Net
+    {
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int iPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return iPort;
+        }
+
+        /// <summary>
+        /// Waits for the dispatcher's next status.
+        /// </summary>
+        public static SocketStatusInfo NextStatus(IDispatcher dispatcher, int iTimeoutMs = 8000)
+        {
+            SocketStatusInfo status = null;
+            Frames.Until(() => (status = dispatcher.GetSocketStatus()) != null, iTimeoutMs);
+            return status;
+        }
+
+        public static Decompression NextMsg(IDispatcher dispatcher)
+        {
+            Decompression msg = null;
+            Frames.Until(() => (msg = dispatcher.GetMsg()) != null);
+            return msg;
+        }
+    }
+
+    /// <summary>
+    /// Debian's tinyproxy on 127.0.0.1, with a config of its own.
+    /// </summary>
+    public sealed class TinyProxy : IDisposable
+    {
+        private readonly Process m_process;
+        private readonly string m_strConf = Path.GetTempFileName();
+        public readonly int Port = Net.FreePort();
+
+        public TinyProxy()
+        {
+            File.WriteAllText(m_strConf, "Port " + Port + "\nListen 127.0.0.1\nTimeout 60\nAllow 127.0.0.1\nMaxClients 20\n");
+            m_process = Process.Start(new ProcessStartInfo("tinyproxy", "-d -c " + m_strConf) { UseShellExecute = false, RedirectStandardError = true });
+            Frames.Until(() =>
+            {
+                try { new TcpClient("127.0.0.1", Port).Close(); return true; }
+                catch (SocketException) { return false; }
+            });
+        }
+
+        public void Dispose()
+        {
+            m_process.Kill();
+            File.Delete(m_strConf);
+        }
     }
 }

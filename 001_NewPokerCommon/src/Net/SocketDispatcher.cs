@@ -210,6 +210,10 @@ namespace New.PokerCommon.Net
         }
         else
         {
+            // Marked connected before the status is queued, so a send made on socketLinkSuccess
+            // is not refused while the connecting thread has yet to set it.
+            m_bConnect = true;
+            m_bAlreadyClose = false;
             SocketStatusInfo statusInfo = new SocketStatusInfo(SocketStatusInfo.SOCKET_LINK_SUCCESS, m_strIp + ":" + m_iPort.ToString());
             m_queSocketExp.Enqueue(statusInfo);
         }

@@ -1,0 +1,173 @@
+using System.Collections.Generic;
+using System.Linq;
+using New.PokerCommon.BaseBusiness;
+using New.PokerCommon.Model.Msg;
+using New.PokerCommon.MsgIntercept;
+using New.PokerCommon.Net;
+using New.PokerCommon.Net.Interface;
+using New.PokerCommon.Net.JJImpl;
+using New.PokerCommon.Util;
+using New.PokerUtil;
+using Stubs.Servers;
+using UnityEngine;
+using Xunit;
+
+namespace NewPoker.Tests
+{
+    public class SocketDispatcherTests
+    {
+        private const int TYPE_A = (int)CommandMsgType.MSG_SC_SEVERNUM_RE;
+        private const int TYPE_B = (int)CommandMsgType.MSG_C_KICK_OUT_SERVER;
+
+        private static byte[] A(int n) => Wire.Frame(new JJCenterServerResDef { iNum = n }, TYPE_A);
+        private static byte[] B(int n) => Wire.Frame(new JJCommonClientResDef { iResult = n }, TYPE_B);
+
+        private static SocketDispatcher NewDispatcher(string strKey)
+        {
+            SocketDispatcher dispatcher = new SocketDispatcher(strKey, new JJAesDec(), new JJDataPack(), new JJLogicDataPack(), null);
+            DispatcherUtil.RegisterDispatcher(strKey, dispatcher);
+            return dispatcher;
+        }
+
+        private static SocketDispatcher Linked(string strKey, int iPort)
+        {
+            SocketDispatcher dispatcher = NewDispatcher(strKey);
+            dispatcher.Connect("127.0.0.1", (uint)iPort, null);
+            Assert.Equal(SocketStatusInfo.SOCKET_LINK_SUCCESS, Net.NextStatus(dispatcher).m_strMsgType);
+            return dispatcher;
+        }
+
+        /// <summary>
+        /// Answers every frame with A1 and B2 in one write, then A3 split across two writes.
+        /// </summary>
+        private static IList<byte[]> Burst(byte[] frame)
+        {
+            byte[] a3 = A(3);
+            return new List<byte[]> { A(1).Concat(B(2)).ToArray(), a3.Take(5).ToArray(), a3.Skip(5).ToArray() };
+        }
+
+        private static int ValueOf(Decompression msg) => BitConverter(msg.pMsg);
+        private static int BitConverter(byte[] pMsg) => System.BitConverter.ToInt32(pMsg, 3);
+
+        [Fact]
+        public void SendsFramedAndReceivesInOrderAcrossReads()
+        {
+            using (GameServer server = new GameServer(Burst))
+            {
+                SocketDispatcher dispatcher = Linked("sock", server.Port);
+                DispatcherUtil.SendMsg((int)CommandMsgType.MSG_CS_CONNECT_AUTHENTICATION_REQ, new JJAuthenReqDef { iUserID = 42 }, "sock");
+                List<Decompression> msgs = new List<Decompression> { Net.NextMsg(dispatcher), Net.NextMsg(dispatcher), Net.NextMsg(dispatcher) };
+
+                byte[] sent = server.Received.Single();
+                Assert.Equal(new byte[] { 3, 0 }, sent.Take(2));
+                Assert.Equal(sent.Length, (sent[2] << 8) | sent[3]);
+                Assert.Equal((int)CommandMsgType.MSG_CS_CONNECT_AUTHENTICATION_REQ, Wire.TypeOf(sent));
+                Assert.Equal(42, XConvert.ToObject<JJAuthenReqDef>(sent.Skip(4).ToArray()).iUserID);
+                Assert.Equal(new[] { TYPE_A, TYPE_B, TYPE_A }, msgs.Select(m => m.iMsgType));
+                Assert.Equal(new[] { 1, 2, 3 }, msgs.Select(ValueOf));
+                dispatcher.Close();
+            }
+        }
+
+        [Fact]
+        public void LocksHoldMessagesBack()
+        {
+            using (GameServer server = new GameServer(Burst))
+            {
+                SocketDispatcher dispatcher = Linked("sock", server.Port);
+                dispatcher.LockMsg();
+                dispatcher.SendMsg(new JJCommonKeepAliveMsgDef(), (int)CommandMsgType.MSG_C2C_KEEPALIVE);
+                Frames.For(600);
+                Assert.Null(dispatcher.GetMsg());
+
+                dispatcher.LockMsgType(new List<int> { TYPE_A });
+                Assert.Equal(2, ValueOf(dispatcher.GetMsg()));
+                Assert.Null(dispatcher.GetMsg());
+                dispatcher.UnlockMsg();
+                Assert.Equal(new[] { 1, 3 }, new[] { dispatcher.GetMsg(), dispatcher.GetMsg() }.Select(ValueOf));
+                dispatcher.Close();
+            }
+        }
+
+        [Fact]
+        public void RefusedConnectFallsBackToProxyTunnel()
+        {
+            int iClosedPort = Net.FreePort();
+            SocketDispatcher alone = NewDispatcher("sock");
+            alone.Connect("127.0.0.1", (uint)iClosedPort, null);
+            Assert.Equal(SocketStatusInfo.SOCKET_NOT_LINK, Net.NextStatus(alone).m_strMsgType);
+
+            using (TinyProxy proxy = new TinyProxy())
+            using (GameServer server = new GameServer(Burst))
+            {
+                SocketDispatcher dispatcher = NewDispatcher("sock");
+                dispatcher.SetProxyServerInfo(new List<string> { "127.0.0.1" }, new List<uint> { (uint)proxy.Port }, "127.0.0.1", server.Port);
+                dispatcher.Connect("127.0.0.1", (uint)iClosedPort, null);
+                Assert.Equal(SocketStatusInfo.SOCKET_PROXY, Net.NextStatus(dispatcher).m_strMsgType);
+                Assert.Equal(SocketStatusInfo.SOCKET_LINK_SUCCESS, Net.NextStatus(dispatcher).m_strMsgType);
+                Assert.True(dispatcher.IsProxy());
+
+                dispatcher.SendMsg(new JJCommonKeepAliveMsgDef(), (int)CommandMsgType.MSG_C2C_KEEPALIVE);
+                Assert.Equal(1, ValueOf(Net.NextMsg(dispatcher)));
+                Assert.Equal((int)CommandMsgType.MSG_C2C_KEEPALIVE, Wire.TypeOf(server.Received.Single()));
+                dispatcher.Close();
+            }
+        }
+
+        [Fact]
+        public void ChangeConnectCloseAndServerClose()
+        {
+            using (GameServer first = new GameServer(f => null))
+            using (GameServer second = new GameServer(Burst))
+            {
+                SocketDispatcher dispatcher = Linked("sock", first.Port);
+                dispatcher.SendMsg(new JJCommonKeepAliveMsgDef(), (int)CommandMsgType.MSG_C2C_KEEPALIVE);
+                // the first server closes the connection on that frame
+                Assert.Equal(SocketStatusInfo.SOCKET_NOT_LINK, Net.NextStatus(dispatcher).m_strMsgType);
+                Frames.For(300);
+                Assert.Null(dispatcher.GetSocketStatus());
+
+                dispatcher.ChangeConnect("127.0.0.1", (uint)second.Port, "", 0);
+                Assert.Equal(SocketStatusInfo.SOCKET_NORMAL, Net.NextStatus(dispatcher).m_strMsgType);
+                Assert.Equal(SocketStatusInfo.SOCKET_LINK_SUCCESS, Net.NextStatus(dispatcher).m_strMsgType);
+                Assert.True(dispatcher.SendMsg(new JJCommonKeepAliveMsgDef(), (int)CommandMsgType.MSG_C2C_KEEPALIVE) > 0);
+                Assert.Equal(TYPE_A, Net.NextMsg(dispatcher).iMsgType);
+                Assert.Single(second.Received);
+
+                dispatcher.Close();
+                Assert.Equal(-1, dispatcher.SendMsg(new JJCommonKeepAliveMsgDef(), (int)CommandMsgType.MSG_C2C_KEEPALIVE));
+            }
+        }
+
+        [Fact]
+        public void HandleMsgDispatcherRoutesStatusesAndMessagesToCommands()
+        {
+            GDUtil.init(null, null, null, false, "socketScene");
+            GDUtil.globalParams.m_strKey = "main";
+            GDUtil.globalParams.m_strBullKey = "bull";
+            Recorder main = new Recorder("main");
+            InsideMsgUtil.RegisterHandleMsgDispatcher(main);
+            byte[] notice = Wire.Frame(new BullNotice { szContent = "hello" }, (int)CommandMsgType.MSG_S2C_BULL);
+
+            using (GameServer server = new GameServer(f => new List<byte[]> { notice }))
+            {
+                GameObject go = new GameObject("logic");
+                HandleMsgDispatcher handler = go.AddComponent<HandleMsgDispatcher>();
+                handler.Init("bull", "New.PokerCommon.BaseBusiness");
+                InsideMsgUtil.RegisterHandleMsgDispatcher(handler);
+                NewDispatcher("bull").Connect("127.0.0.1", (uint)server.Port, null);
+
+                // socketLinkSuccess reaches both bulletin commands, which then keep the link alive
+                Frames.Until(() => server.Received.Count == 2 && main.Of(BulletGameLogic.BULL_MESSAGE).Count == 2);
+                Assert.All(server.Received, f => Assert.Equal((int)CommandMsgType.MSG_C2C_KEEPALIVE, Wire.TypeOf(f)));
+                Assert.Equal("hello", ((BullNotice)main.Of(BulletGameLogic.BULL_MESSAGE)[0]).szContent);
+
+                handler.ClearGameLogic();
+                InsideMsgUtil.SendNetMsg((int)CommandMsgType.MSG_S2C_BULL, new BullNotice(), "bull");
+                Assert.Equal(2, main.Of(BulletGameLogic.BULL_MESSAGE).Count);
+                Object.Destroy(go);
+                DispatcherUtil.DestorySocketDispatcher("bull");
+            }
+        }
+    }
+}
