@@ -18,6 +18,8 @@ namespace New.PokerCommon.Net
         private IHttpDataPack m_httpDataPack;
         private ILogicDataPack m_logicDataPack;
         public bool m_bUseDPlus = true;
+        // Dplus解析的地址
+        public string m_strDPlusUrl = "http://119.29.29.29/d?dn=";
         private string m_strURL = "";
         private string m_strBakURL = "";
         private List<CHttpRequest> m_readyHttpReq = new List<CHttpRequest>();    //准备发送的
@@ -369,7 +371,7 @@ namespace New.PokerCommon.Net
             {
                 yield break;
             }
-            string urlreq = "http://119.29.29.29/d?dn=" + code + "&id=YOUR_APP_ID";
+            string urlreq = m_strDPlusUrl + code + "&id=YOUR_APP_ID";
             WWW dplus = new WWW(urlreq);
             yield return dplus;
             
