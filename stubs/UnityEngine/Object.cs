@@ -183,7 +183,8 @@ namespace UnityEngine
 
         internal bool m_bStarted;
         private readonly List<InvokeCall> m_invokes = new List<InvokeCall>();
-        private readonly List<IEnumerator> m_coroutines = new List<IEnumerator>();
+        // Each routine with the frame of its last step.
+        private readonly Dictionary<IEnumerator, int> m_coroutines = new Dictionary<IEnumerator, int>();
 
         // Unity finds its messages by name, private ones included, on the most derived type first.
         internal void Call(string strMethod)
@@ -220,7 +221,7 @@ namespace UnityEngine
 
         public void StartCoroutine(IEnumerator routine)
         {
-            if (routine.MoveNext()) m_coroutines.Add(routine);
+            if (routine.MoveNext()) m_coroutines[routine] = UnityHost.s_iFrame;
         }
 
         internal void RunInvokes()
@@ -234,14 +235,16 @@ namespace UnityEngine
             }
         }
 
-        // One step of each coroutine; a yielded WWW waits until it is done.
+        // One step of each coroutine that yielded in an earlier frame; a yielded WWW waits until it
+        // is done.
         internal void RunCoroutines()
         {
-            foreach (IEnumerator routine in m_coroutines.ToArray())
+            foreach (IEnumerator routine in m_coroutines.Keys.ToArray())
             {
                 if (!this) return;
-                if (routine.Current is WWW www && !www.isDone) continue;
-                if (!routine.MoveNext()) m_coroutines.Remove(routine);
+                if (m_coroutines[routine] == UnityHost.s_iFrame || routine.Current is WWW www && !www.isDone) continue;
+                if (routine.MoveNext()) m_coroutines[routine] = UnityHost.s_iFrame;
+                else m_coroutines.Remove(routine);
             }
         }
     }
@@ -252,6 +255,7 @@ namespace UnityEngine
     public static class UnityHost
     {
         internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
+        internal static int s_iFrame;
 
         private static void ForEachLive(Action<MonoBehaviour> step)
         {
@@ -274,6 +278,7 @@ namespace UnityEngine
         /// </summary>
         public static void StepFrame()
         {
+            s_iFrame++;
             ForEachLive(b => { if (!b.m_bStarted) { b.m_bStarted = true; b.Call("Start"); } });
             ForEachLive(b => b.Call("Update"));
             ForEachLive(b => b.RunInvokes());

@@ -113,6 +113,8 @@ namespace New.PokerCommon.Net
                   {
                         // The socket is rebuilt with the address family from GetIPType, so a field
                         // created for IPv4 in the constructor is replaced on every attempt.
+                        // Reads still pending on the replaced socket are dropped by ReceiveCallBack.
+                        m_receiveBuf = null;
                         m_socket = new Socket(af, SocketType.Stream, ProtocolType.Tcp);
 
                         m_socket.BeginConnect(remoteEP, new AsyncCallback(ConnectCallback), m_socket);
@@ -123,6 +125,7 @@ namespace New.PokerCommon.Net
                         if (m_socket.Connected)
                         {
                             byte[] buf = new byte[4096];
+                            m_receiveBuf = buf;
                             // The 4096-byte buffer is passed as the async state so ReceiveCallBack
                             // gets the same array back.
                             m_socket.BeginReceive(buf, 0, buf.Length, SocketFlags.None, 

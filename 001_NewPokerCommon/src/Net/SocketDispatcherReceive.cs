@@ -8,11 +8,19 @@ namespace New.PokerCommon.Net
   // socket Dispatcher 接收部分
   public partial class SocketDispatcher
   {
+    // 当前连接的接收缓存，每次连接新建
+    private byte[] m_receiveBuf = null;
+
     // 接收回调
     private void ReceiveCallBack(IAsyncResult ar)
     {
-      // The buffer given to BeginReceive comes back as the async state.
+      // The buffer given to BeginReceive comes back as the async state. A read of a connection
+      // that ChangeConnect has since replaced is dropped, so it cannot close the new one.
       byte[] buf = (byte[])ar.AsyncState;
+      if (buf != m_receiveBuf)
+      {
+        return;
+      }
       int iLen = 0;
       try
       {
@@ -23,10 +31,13 @@ namespace New.PokerCommon.Net
         Debug.Log(e.ToString());
       }
 
-      // 连接关闭或读失败
+      // 连接关闭或读失败，连接已被替换时不再处理
       if (iLen <= 0)
       {
-        ExceptClose();
+        if (buf == m_receiveBuf)
+        {
+          ExceptClose();
+        }
         return;
       }
 
