@@ -155,9 +155,17 @@ namespace NewPoker.Tests
                 HandleMsgDispatcher handler = go.AddComponent<HandleMsgDispatcher>();
                 handler.Init("bull", "New.PokerCommon.BaseBusiness");
                 InsideMsgUtil.RegisterHandleMsgDispatcher(handler);
-                NewDispatcher("bull").Connect("127.0.0.1", (uint)server.Port, null);
+                handler.ClearGameLogic();
+                SocketDispatcher dispatcher = NewDispatcher("bull");
+                dispatcher.Connect("127.0.0.1", (uint)server.Port, null);
+                Frames.Until(dispatcher.IsConnect);
+                Frames.For(300);
+                Assert.Empty(server.Received);
 
-                // socketLinkSuccess reaches both bulletin commands, which then keep the link alive
+                // once the commands are back, the next socketLinkSuccess reaches both bulletin
+                // commands, which keep the link alive; the server's bulletin reaches the main key
+                handler.Init("bull", "New.PokerCommon.BaseBusiness");
+                dispatcher.ChangeConnect("127.0.0.1", (uint)server.Port, "", 0);
                 Frames.Until(() => server.Received.Count == 2 && main.Of(BulletGameLogic.BULL_MESSAGE).Count == 2);
                 Assert.All(server.Received, f => Assert.Equal((int)CommandMsgType.MSG_C2C_KEEPALIVE, Wire.TypeOf(f)));
                 Assert.Equal("hello", ((BullNotice)main.Of(BulletGameLogic.BULL_MESSAGE)[0]).szContent);
