@@ -1,18 +1,16 @@
 // Stand-in for the game's TCP server: it reads frames as JJDataPack writes them (version, flag,
 // big-endian total length), hands each to its starter's reply function and writes back what that
-// returns. No game rules. Listens on 127.0.0.1 with a port of its own choosing.
+// returns. No game rules.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
 namespace Stubs.Servers
 {
-    public class GameServer : IDisposable
+    public class GameServer : LoopbackServer
     {
-        private readonly TcpListener m_listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly Func<byte[], IList<byte[]>> m_reply;
         private readonly List<TcpClient> m_clients = new List<TcpClient>();
         private readonly List<byte[]> m_received = new List<byte[]>();
@@ -25,34 +23,11 @@ namespace Stubs.Servers
         public GameServer(Func<byte[], IList<byte[]>> reply)
         {
             m_reply = reply;
-            m_listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
-
-        public int Port => ((IPEndPoint)m_listener.LocalEndpoint).Port;
 
         public List<byte[]> Received
         {
             get { lock (m_received) return new List<byte[]>(m_received); }
-        }
-
-        private void AcceptLoop()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = m_listener.AcceptTcpClient();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                client.NoDelay = true;
-                lock (m_clients) m_clients.Add(client);
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
-            }
         }
 
         private static bool ReadFully(Stream stream, byte[] buffer, int offset)
@@ -66,8 +41,10 @@ namespace Stubs.Servers
             return true;
         }
 
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
+            client.NoDelay = true;
+            lock (m_clients) m_clients.Add(client);
             try
             {
                 NetworkStream stream = client.GetStream();
@@ -95,9 +72,9 @@ namespace Stubs.Servers
             client.Close();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            m_listener.Stop();
+            base.Dispose();
             lock (m_clients) m_clients.ForEach(c => c.Close());
         }
     }

@@ -1,16 +1,13 @@
 // Stand-in for the game's HTTP server: answers each GET through its starter's reply function
-// (status and body; for a 3xx the body is the Location). Listens on 127.0.0.1 with a port of its
-// own choosing and closes each connection after its answer.
+// (status and body; for a 3xx the body is the Location), and closes each connection after its answer.
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace Stubs.Servers
 {
-    public class HttpGameServer : IDisposable
+    public class HttpGameServer : LoopbackServer
     {
         public enum BodyMode
         {
@@ -19,7 +16,6 @@ namespace Stubs.Servers
             ConnectionClose,
         }
 
-        private readonly TcpListener m_listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly Func<string, Tuple<int, string>> m_reply;
         private readonly List<string> m_requests = new List<string>();
 
@@ -34,11 +30,7 @@ namespace Stubs.Servers
         public HttpGameServer(Func<string, Tuple<int, string>> reply)
         {
             m_reply = reply;
-            m_listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
-
-        public int Port => ((IPEndPoint)m_listener.LocalEndpoint).Port;
 
         public string Url => "http://127.0.0.1:" + Port;
 
@@ -50,24 +42,7 @@ namespace Stubs.Servers
             get { lock (m_requests) return new List<string>(m_requests); }
         }
 
-        private void AcceptLoop()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = m_listener.AcceptTcpClient();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
-            }
-        }
-
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             try
             {
@@ -115,11 +90,6 @@ namespace Stubs.Servers
             {
                 client.Close();
             }
-        }
-
-        public void Dispose()
-        {
-            m_listener.Stop();
         }
     }
 }
