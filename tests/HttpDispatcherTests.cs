@@ -49,9 +49,10 @@ namespace NewPoker.Tests
                 HttpDispatcher dispatcher = NewDispatcher(go, false);
                 Assert.True(dispatcher.Connect(server.Url + "/game?", ""));
                 Assert.Equal(SocketStatusInfo.SOCKET_LINK_SUCCESS, dispatcher.GetSocketStatus().m_strMsgType);
+                // a URL holding "192.168" skips the Dplus lookup even when it is on
                 GameObject other = new GameObject("http2");
                 HttpDispatcher local = other.AddComponent<HttpDispatcher>();
-                local.Connect("http://192.168.0.9/game?", "");
+                local.Connect(server.Url + "/192.168/game?", "");
                 Assert.Equal(SocketStatusInfo.SOCKET_LINK_SUCCESS, local.GetSocketStatus().m_strMsgType);
 
                 for (byte i = 1; i <= 3; i++)
