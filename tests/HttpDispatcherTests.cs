@@ -133,6 +133,9 @@ namespace NewPoker.Tests
             using (HttpGameServer silent = new HttpGameServer(path => { Thread.Sleep(5000); return Tuple.Create(200, ""); }))
             {
                 string strUrl = "http://localhost:" + game.Port + "/game?";
+                // the first request of a process is slow on Mono; the timings below are for the lookup
+                WWW warm = new WWW(game.Url + "/warm");
+                Frames.Until(() => warm.isDone);
                 foreach (HttpGameServer resolver in new[] { dplus, broken, silent })
                 {
                     GameObject go = new GameObject("http");
@@ -141,7 +144,7 @@ namespace NewPoker.Tests
                     Stopwatch watch = Stopwatch.StartNew();
                     dispatcher.Connect(strUrl, "");
                     Assert.Equal(SocketStatusInfo.SOCKET_LINK_SUCCESS, Net.NextStatus(dispatcher).m_strMsgType);
-                    Assert.InRange(watch.ElapsedMilliseconds, resolver == silent ? 1900 : 0, resolver == silent ? 3500 : 1900);
+                    Assert.InRange(watch.ElapsedMilliseconds, resolver == silent ? 1900 : 0, resolver == silent ? 3500 : 1500);
                     Assert.StartsWith("GET /d?dn=" + HttpDispatcher.DesEcbPKCS7Encrypt("YOUR_KEY", "localhost") + "&id=YOUR_APP_ID ", resolver.Requests.Last());
 
                     dispatcher.SendMsg(new KickOutServerDef(), 3);
