@@ -46,8 +46,8 @@ namespace NewPoker.Tests
             return new List<byte[]> { A(1).Concat(B(2)).ToArray(), a3.Take(5).ToArray(), a3.Skip(5).ToArray() };
         }
 
-        private static int ValueOf(Decompression msg) => BitConverter(msg.pMsg);
-        private static int BitConverter(byte[] pMsg) => System.BitConverter.ToInt32(pMsg, 3);
+        // The int after the 3-byte header.
+        private static int ValueOf(Decompression msg) => System.BitConverter.ToInt32(msg.pMsg, 3);
 
         [Fact]
         public void SendsFramedAndReceivesInOrderAcrossReads()
