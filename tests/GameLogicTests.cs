@@ -64,6 +64,20 @@ namespace NewPoker.Tests
             iMinPoint = BE(100), iMaxPoint = BE(900), iServerID = 7, iCenterServerID = 8, iPropMaxNum = BE(5),
         };
 
+        /// <summary>
+        /// Error {message, code}, the clip room {centre server 8, server 7} when stuck, then the bare code.
+        /// </summary>
+        private static void AssertLoginError(Game game, byte code, bool bStuck)
+        {
+            Assert.Equal(bStuck ? new[] { "loginAuthencationError", "loginClipRoom", "loginAuthencationErrorDetail" }
+                : new[] { "loginAuthencationError", "loginAuthencationErrorDetail" }, game.Names);
+            object[] error = (object[])game.Events.Inside[0].Value;
+            Assert.False(string.IsNullOrEmpty((string)error[0]));
+            Assert.Equal(code, error[1]);
+            Assert.Equal(code, game.Events.Inside.Last().Value);
+            if (bStuck) Assert.Equal(new[] { 8, 7 }, game.Events.Inside[1].Value);
+        }
+
         [Fact]
         public void AuthenticationResultStoresPlayerAndTable()
         {
@@ -82,14 +96,7 @@ namespace NewPoker.Tests
                 {
                     game.Events.Inside.Clear();
                     game.Route((int)MSG_TYPE.MSG_AUTHENTICATION_S2C, AuthenRes(code));
-                    bool bStuck = code == (byte)LOGIN_ERROR.LOGIN_ERR_POINT_CARD_ME;
-                    Assert.Equal(bStuck ? new[] { "loginAuthencationError", "loginClipRoom", "loginAuthencationErrorDetail" }
-                        : new[] { "loginAuthencationError", "loginAuthencationErrorDetail" }, game.Names);
-                    object[] error = (object[])game.Events.Inside[0].Value;
-                    Assert.False(string.IsNullOrEmpty((string)error[0]));
-                    Assert.Equal(code, error[1]);
-                    Assert.Equal(code, game.Events.Inside.Last().Value);
-                    if (bStuck) Assert.Equal(new[] { 8, 7 }, game.Events.Inside[1].Value);
+                    AssertLoginError(game, code, code == (byte)LOGIN_ERROR.LOGIN_ERR_POINT_CARD_ME);
                 }
                 Assert.Contains("99", (string)((object[])game.Events.Inside[0].Value)[0]);
             }
@@ -246,11 +253,7 @@ namespace NewPoker.Tests
                 {
                     game.Events.Inside.Clear();
                     game.Route((int)CommandMsgType.MSG_CS_CONNECT_AUTHENTICATION_RE, new JJAuthenResDef { cError = code, iPlayServerID = 7, iCenterServerID = 8 });
-                    bool bStuck = code == (byte)E_AUTHEN_ERROR_CODE.AUTHEN_ERROR_ALREADY_IN_GAME;
-                    Assert.Equal(bStuck ? new[] { "loginAuthencationError", "loginClipRoom", "loginAuthencationErrorDetail" }
-                        : new[] { "loginAuthencationError", "loginAuthencationErrorDetail" }, game.Names);
-                    Assert.Equal(code, ((object[])game.Events.Inside[0].Value)[1]);
-                    if (bStuck) Assert.Equal(new[] { 8, 7 }, game.Events.Inside[1].Value);
+                    AssertLoginError(game, code, code == (byte)E_AUTHEN_ERROR_CODE.AUTHEN_ERROR_ALREADY_IN_GAME);
                 }
 
                 game.Events.Inside.Clear();

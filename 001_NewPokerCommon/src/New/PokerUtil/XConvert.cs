@@ -43,8 +43,15 @@ namespace New.PokerUtil
             return GetFields(type.BaseType).Concat(type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly));
         }
 
+        /// <summary>
+        /// 字符串和数组的长度取自MyAttribute，其它字段为0
+        /// </summary>
         private static int GetSize(FieldInfo field)
         {
+            if (field.FieldType != typeof(string) && !field.FieldType.IsArray)
+            {
+                return 0;
+            }
             MyAttribute attr = (MyAttribute)Attribute.GetCustomAttribute(field, typeof(MyAttribute));
             if (attr == null)
             {
@@ -81,8 +88,7 @@ namespace New.PokerUtil
                 object obj = value ?? Activator.CreateInstance(type);
                 foreach (FieldInfo field in GetFields(type))
                 {
-                    bool bSized = field.FieldType == typeof(string) || field.FieldType.IsArray;
-                    Write(writer, field.FieldType, field.GetValue(obj), bSized ? GetSize(field) : 0);
+                    Write(writer, field.FieldType, field.GetValue(obj), GetSize(field));
                 }
             }
         }
@@ -113,8 +119,7 @@ namespace New.PokerUtil
             object obj = Activator.CreateInstance(type);
             foreach (FieldInfo field in GetFields(type))
             {
-                bool bSized = field.FieldType == typeof(string) || field.FieldType.IsArray;
-                field.SetValue(obj, Read(reader, field.FieldType, bSized ? GetSize(field) : 0));
+                field.SetValue(obj, Read(reader, field.FieldType, GetSize(field)));
             }
             return obj;
         }
