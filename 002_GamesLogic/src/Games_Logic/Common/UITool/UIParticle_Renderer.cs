@@ -39,9 +39,7 @@ namespace Games_Logic.Common.UITool
                     // Outside origin mode only this slot gets its own copy, so the other slots
                     // still hold their originals for their own widgets.
                     material = m_EnableOriginMatMode ? m_originMat : Instantiate(m_originMat);
-                    var array = m_renderer.sharedMaterials;
-                    array[m_matIndex] = material;
-                    m_renderer.sharedMaterials = array;
+                    SetSlotMaterial(material);
                 }
                 else
                 {
@@ -53,6 +51,13 @@ namespace Games_Logic.Common.UITool
                 mWidth = 1;
                 mHeight = 1;
             }
+        }
+
+        private void SetSlotMaterial(Material mat)
+        {
+            var array = m_renderer.sharedMaterials;
+            array[m_matIndex] = mat;
+            m_renderer.sharedMaterials = array;
         }
 
         public override void EnableStencilTest(int stencilValue, CompareFunction compare)
@@ -85,9 +90,7 @@ namespace Games_Logic.Common.UITool
 
             if (m_originMat)
             {
-                var array = m_renderer.sharedMaterials;
-                array[m_matIndex] = m_originMat;
-                m_renderer.sharedMaterials = array;
+                SetSlotMaterial(m_originMat);
                 m_originMat = null;
                 onDrawCallChanged = null;
             }
