@@ -120,6 +120,19 @@ namespace NewPoker.Tests
                 Assert.Equal(iCount, server.Requests.Count);
                 dispatcher.UnlockMsg();
                 Frames.Until(() => server.Requests.Count == iCount + 1);
+                Net.NextStatus(dispatcher);
+
+                // after a ChangeConnect no request goes to the old host, in any second
+                dispatcher.Connect("http://old-host.invalid:" + server.Port + "/ok?", "");
+                dispatcher.ChangeConnect(server.Url + "/ok?", "");
+                dispatcher.GetSocketStatus();
+                dispatcher.GetSocketStatus();
+                for (int i = 0; i < 3; i++)
+                {
+                    dispatcher.SendMsg(new KickOutServerDef(), 9);
+                    Assert.Equal(BaseErrorInfo.BASE_ERROR_INFO, Net.NextStatus(dispatcher).m_strMsgType);
+                    Frames.For(1000);
+                }
                 UnityEngine.Object.Destroy(go);
             }
         }

@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using New.PokerCommon.BaseBusiness;
 using New.PokerCommon.Model.Msg;
 using New.PokerCommon.MsgIntercept;
+using New.PokerCommon.MsgIntercept.Interface;
 using New.PokerCommon.Net;
 using New.PokerCommon.Net.Interface;
 using New.PokerCommon.Net.JJImpl;
@@ -134,7 +136,16 @@ namespace NewPoker.Tests
                 Assert.Equal(TYPE_A, Net.NextMsg(dispatcher).iMsgType);
                 Assert.Single(second.Received);
 
+                // switching or closing a live connection drops its pending read without a log line
+                StringWriter log = new StringWriter();
+                TextWriter console = System.Console.Out;
+                System.Console.SetOut(log);
+                dispatcher.ChangeConnect("127.0.0.1", (uint)second.Port, "", 0);
+                Frames.Until(dispatcher.IsConnect);
                 dispatcher.Close();
+                Frames.For(300);
+                System.Console.SetOut(console);
+                Assert.DoesNotContain("Exception", log.ToString());
                 Assert.Equal(-1, dispatcher.SendMsg(new JJCommonKeepAliveMsgDef(), (int)CommandMsgType.MSG_C2C_KEEPALIVE));
             }
         }
@@ -175,7 +186,46 @@ namespace NewPoker.Tests
                 Assert.Equal(2, main.Of(BulletGameLogic.BULL_MESSAGE).Count);
                 Object.Destroy(go);
                 DispatcherUtil.DestorySocketDispatcher("bull");
+
+                // a game's own command and mediator, in a namespace of the game's assembly
+                HandleMsgDispatcher own = new GameObject("own").AddComponent<HandleMsgDispatcher>();
+                own.Init("own", "NewPoker.Tests.OwnGame");
+                InsideMsgUtil.RegisterHandleMsgDispatcher(own);
+                SocketDispatcher ownSocket = NewDispatcher("own");
+                ownSocket.Connect("127.0.0.1", (uint)server.Port, null);
+                Frames.Until(() => OwnGame.OwnCommand.Heard.Count == 2);
+                InsideMsgUtil.SendInsideMsg("inside", null, "own");
+                ownSocket.SendMsg(new JJCommonKeepAliveMsgDef(), (int)CommandMsgType.MSG_C2C_KEEPALIVE);
+                Frames.Until(() => OwnGame.OwnCommand.Heard.Count == 6);
+                own.ClearGameLogic();
+                InsideMsgUtil.SendInsideMsg("inside", null, "own");
+                ownSocket.SendMsg(new JJCommonKeepAliveMsgDef(), (int)CommandMsgType.MSG_C2C_KEEPALIVE);
+                Frames.For(300);
+                string strBull = ((int)CommandMsgType.MSG_S2C_BULL).ToString();
+                Assert.Equal(new[] { "command " + SocketStatusInfo.SOCKET_LINK_SUCCESS, "mediator " + SocketStatusInfo.SOCKET_LINK_SUCCESS,
+                    "command inside", "mediator inside", "command " + strBull, "mediator " + strBull }, OwnGame.OwnCommand.Heard);
+                Object.Destroy(own.gameObject);
+                DispatcherUtil.DestorySocketDispatcher("own");
             }
         }
+    }
+}
+
+namespace NewPoker.Tests.OwnGame
+{
+    public class OwnCommand : IGameLogicCommand
+    {
+        public static readonly List<string> Heard = new List<string>();
+
+        public void HandleNetMsg(int iMsgType, byte[] pMsg, int iLen, string strKey) => Heard.Add("command " + iMsgType);
+        public void HandleInsideMsg(string strMsgType, object msgContent) => Heard.Add("command " + strMsgType);
+        public void UpdateFiftyMs() { }
+    }
+
+    public class OwnMediator : IGameLogicMediator
+    {
+        public void HandleNetMsg(int iMsgType, byte[] pMsg, int iLen, string strKey) => OwnCommand.Heard.Add("mediator " + iMsgType);
+        public void HandleInsideMsg(string strMsgType, object msgContent) => OwnCommand.Heard.Add("mediator " + strMsgType);
+        public void UpdateFiftyMs() { }
     }
 }

@@ -62,6 +62,7 @@ namespace New.PokerCommon.Net
                 int nPort = 0;
                 string strPathAndQuery = "";
                 UrlUtil.ParseUrl(m_strURL, out strHost, out nPort, out strPathAndQuery);
+                m_lisDplusIPS.Clear();
                 m_lisDplusIPS.Add(strHost);
                 SocketStatusInfo status = new SocketStatusInfo("socketLinkSuccess", m_strURL);
                 m_queSocketExp.Enqueue(status);

@@ -388,6 +388,7 @@ namespace New.PokerCommon.Net
       if (m_bConnect)
       {
         m_bConnect = false;
+        m_receiveBuf = null;
         m_socket.Close();
         m_queSocketExp.Clear();
       }
@@ -462,6 +463,7 @@ namespace New.PokerCommon.Net
         m_bConnect = false;
         Debug.Log("close");
         m_bAlreadyClose = true;
+        m_receiveBuf = null;
         m_socket.Close();
       }
       catch (Exception e)

@@ -15,7 +15,8 @@ namespace New.PokerCommon.Net
     private void ReceiveCallBack(IAsyncResult ar)
     {
       // The buffer given to BeginReceive comes back as the async state. A read of a connection
-      // that ChangeConnect has since replaced is dropped, so it cannot close the new one.
+      // that Close or ChangeConnect has closed, or Connect has replaced, is dropped unlogged,
+      // so it cannot close the new one.
       byte[] buf = (byte[])ar.AsyncState;
       if (buf != m_receiveBuf)
       {

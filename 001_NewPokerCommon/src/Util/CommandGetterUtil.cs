@@ -16,11 +16,9 @@ namespace New.PokerCommon.Util
         /// <param name="strClassNameSpace"></param>
         public static List<IGameLogicCommand> GetCommand(string strClassNameSpace)
         {
-            // Scans only the assembly that declares this class, so command types in other
-            // assemblies are never found.
+            // Scans every assembly loaded in the program, as Unity's one script assembly holds them all.
             List<IGameLogicCommand> lsCommands = new List<IGameLogicCommand>();
-            Type ty = typeof(CommandGetterUtil);
-            foreach (Type t in ty.Assembly.GetTypes())
+            foreach (Type t in AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()))
             {
                 if (t.Namespace == null) continue;
                 // The interface is matched by full name, so a type that implements
@@ -43,10 +41,9 @@ namespace New.PokerCommon.Util
         public static List<IGameLogicMediator> GetMediator(string strClassNameSpace)
         {
             List<IGameLogicMediator> lsCommands = new List<IGameLogicMediator>();
-            Type ty = typeof(CommandGetterUtil);
             // Uses the same scan and filter as GetCommand, but for IGameLogicMediator. Each
             // matching type gets one new instance per call.
-            foreach (Type t in ty.Assembly.GetTypes())
+            foreach (Type t in AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()))
             {
                 if (t.Namespace == null) continue;
                 if (t.GetInterface(typeof(IGameLogicMediator).FullName) == null) continue;
