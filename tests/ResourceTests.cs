@@ -111,6 +111,10 @@ namespace NewPoker.Tests
             Assert.Equal(1, events.Finals);
             Assert.Equal("hello", AssetUtil.GetAsset(2, "Text").ToString());
             Assert.Equal(("Card", false), (AssetUtil.GetAsset(2, "Card").name, ((GameObject)AssetUtil.GetAsset(2, "Card")).activeSelf));
+
+            LoadEvents empty = Load<AssetCoroutineResourceLoad>(new AssetScanResourceXmlMode("scenes", "Nowhere"), null, 2, warehouse, e => e.Finals > 0);
+            Assert.Equal(new[] { (1, 1) }, empty.Process);
+            Assert.Equal(1, empty.Finals);
             UnityEngine.Object.Destroy(warehouse);
         }
 
@@ -129,12 +133,19 @@ namespace NewPoker.Tests
             AssetScanXmlMode other = scans.AddComponent<AssetScanXmlMode>();
             other.Init("scenes", "Other");
             Application.targetFrameRate = 30;
+            // a prefab cached by an earlier load moves to the new warehouse, and its old one goes
+            GameObject oldStore = new GameObject("OldStore"), gone = new GameObject("gone");
+            gone.transform.parent = oldStore.transform;
+            AssetUtil.SetAsset(3, "gone", gone);
+            GameObject warehouse = new GameObject("warehouse");
 
-            LoadEvents events = Load<AssetBundleLoad>(main, new List<IAssetScanMode> { other }, 3, new GameObject("warehouse"), e => e.Finals > 0);
+            LoadEvents events = Load<AssetBundleLoad>(main, new List<IAssetScanMode> { other }, 3, warehouse, e => e.Finals > 0);
 
             Assert.Equal(1, events.Finals);
-            Assert.Equal(Enumerable.Range(1, 6).Select(i => (6, i)), events.Process);
-            Assert.Equal(new[] { "dep", "shared", "a", "b", "c" }, AssetUtil.m_dicAssets[3].Keys);
+            Assert.Equal(Enumerable.Range(1, 5).Select(i => (5, i)), events.Process);
+            Assert.Equal(new[] { "gone", "dep", "shared", "a", "b", "c" }, AssetUtil.m_dicAssets[3].Keys);
+            Assert.Same(warehouse.transform, gone.transform.parent);
+            Assert.False(oldStore);
             Assert.Equal("text of shared", AssetUtil.GetAsset(3, "shared").ToString());
             Assert.Equal(30, Application.targetFrameRate);
             Assert.False(main);

@@ -188,9 +188,7 @@ namespace New.PokerCommon.Resource
             GameObject objParent = null;
             for (int i = 0; i < m_lisLoadAssetPath.Count; i++)
             {
-                Object objectPrefab = AssetUtil.GetAsset(m_iType, m_lisLoadAssetPath[i]);
-                // Looked up with the prefixed path, while the removal loop below strips the prefix
-                // first.
+                Object objectPrefab = AssetUtil.GetAsset(m_iType, m_lisLoadAssetPath[i].Replace("Resources/"+AssetUtil.resRelativeDir, ""));
                 if (objectPrefab != null && objectPrefab is GameObject && (objectPrefab as GameObject).transform.parent != null)
                 {
                     objParent = (objectPrefab as GameObject).transform.parent.gameObject;

@@ -48,6 +48,15 @@ namespace New.PokerCommon.Resource
       
         private IEnumerator StarLoadAsset()
         {
+            // An empty list counts as complete progress and finishes, as the other loaders do.
+            if (m_lisLoadAssetPath.Count == 0)
+            {
+                if (m_assetLoadEvent != null)
+                {
+                    m_assetLoadEvent.SetCurrentProcess(1, 1);
+                }
+                LoadFinal();
+            }
             for (int i = 0; i < m_lisLoadAssetPath.Count; i++)
             {
                 LoadAsset(m_lisLoadAssetPath[i]);
@@ -78,23 +87,28 @@ namespace New.PokerCommon.Resource
             {
                 m_assetLoadEvent.SetCurrentProcess(m_lisLoadAssetPath.Count, m_iCurLoadIndex);
             }
-            // An empty path list never gets here, so LoadAssetFinal does not fire in that case.
             if (!(m_iCurLoadIndex < m_lisLoadAssetPath.Count))
             {
-                Resources.UnloadUnusedAssets();
-                CancelInvoke();
-
-                if (m_assetScanMode is Object)
-                {
-                    Object.Destroy(m_assetScanMode as Object);
-                }
-                else
-                {
-                    m_assetScanMode = null;
-                }
-                Object.Destroy(this);
-                m_assetLoadEvent.LoadAssetFinal();
+                LoadFinal();
             }
+        }
+
+        // 加载结束，销毁加载器
+        private void LoadFinal()
+        {
+            Resources.UnloadUnusedAssets();
+            CancelInvoke();
+
+            if (m_assetScanMode is Object)
+            {
+                Object.Destroy(m_assetScanMode as Object);
+            }
+            else
+            {
+                m_assetScanMode = null;
+            }
+            Object.Destroy(this);
+            m_assetLoadEvent.LoadAssetFinal();
         }
     }
 }
