@@ -92,12 +92,20 @@ namespace NewPoker.Tests
             Frames.For(20);
             Assert.Equal(new[] { 30, 30, 31 }, widgets.Skip(1).Select(w => w.depth));
 
+            // set up again after the scene changed: the mesh loses a slot, a new mesh comes
+            scene.Mesh.sharedMaterials = new[] { scene.MeshMat0 };
+            MeshRenderer added = Child<MeshRenderer>(scene.Fx, "added", Mat("added", 3300));
+            controller.Init();
+            Frames.For(20);
+            Assert.Single(scene.Mesh.GetComponents<UIParticle_Renderer>());
+            Assert.All(scene.Widgets.Append(added.GetComponent<UIParticle_Renderer>()), w => Assert.Equal(w.drawCall.renderQueue, w.material.renderQueue));
+
             Object.Destroy(controller);
             Assert.All(new Renderer[] { scene.Ps, scene.Skel, scene.Mesh }, r => Assert.Empty(r.GetComponents<UIParticle_Base>()));
             Assert.Same(scene.PsMat, scene.Ps.sharedMaterials[0]);
             Assert.Same(scene.Trail, scene.Ps.trailMaterial);
             Assert.Same(scene.SkelMat, scene.Skel.sharedMaterials[0]);
-            Assert.Equal(new[] { scene.MeshMat0, scene.MeshMat1 }, scene.Mesh.sharedMaterials);
+            Assert.Equal(new[] { scene.MeshMat0 }, scene.Mesh.sharedMaterials);
             Object.Destroy(scene.Panel);
         }
     

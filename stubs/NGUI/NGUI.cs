@@ -13,7 +13,21 @@ public class UIWidget : MonoBehaviour
     protected int mWidth = 100;
     protected int mHeight = 100;
 
-    public Material material { get; set; }
+    private Material m_material;
+
+    /// <summary>
+    /// A new material takes the widget out of its draw call; its panel gives it another.
+    /// </summary>
+    public Material material
+    {
+        get => m_material;
+        set
+        {
+            if (m_material == value) return;
+            m_material = value;
+            drawCall = null;
+        }
+    }
     public virtual Texture mainTexture { get; set; }
 
     protected virtual void Awake() { }

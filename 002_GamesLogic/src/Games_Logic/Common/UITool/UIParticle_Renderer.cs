@@ -56,6 +56,11 @@ namespace Games_Logic.Common.UITool
         private void SetSlotMaterial(Material mat)
         {
             var array = m_renderer.sharedMaterials;
+            // 材质槽已被去掉时不再写回
+            if (m_matIndex >= array.Length)
+            {
+                return;
+            }
             array[m_matIndex] = mat;
             m_renderer.sharedMaterials = array;
         }
