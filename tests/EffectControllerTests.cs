@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Common.UITool;
 using Games_Logic.Common.UITool;
@@ -106,6 +107,15 @@ namespace NewPoker.Tests
             Assert.Same(scene.Trail, scene.Ps.trailMaterial);
             Assert.Same(scene.SkelMat, scene.Skel.sharedMaterials[0]);
             Assert.Equal(new[] { scene.MeshMat0 }, scene.Mesh.sharedMaterials);
+
+            // a particle widget on a later slot puts that slot back
+            ParticleSystemRenderer two = Child<ParticleSystemRenderer>(scene.Fx, "two", Mat("a", 3000), Mat("b", 3000));
+            Material second = two.sharedMaterials[1];
+            UIParticle_ParticleSystem widget = two.gameObject.AddComponent<UIParticle_ParticleSystem>();
+            widget.Init(two, false, 1);
+            Assert.NotSame(second, two.sharedMaterials[1]);
+            widget.Restore();
+            Assert.Same(second, two.sharedMaterials[1]);
             Object.Destroy(scene.Panel);
         }
     
@@ -127,9 +137,16 @@ namespace NewPoker.Tests
         {
             PlayerPrefs.SetString("develop_particle_env", "True");
             Scene scene = new Scene();
-            scene.Fx.AddComponent<UIEffectController>();
+            UIEffectController controller = scene.Fx.AddComponent<UIEffectController>();
             Frames.For(20);
+            // set up again in the same mode: no wrapper refuses
+            StringWriter log = new StringWriter();
+            TextWriter console = System.Console.Out;
+            System.Console.SetOut(log);
+            controller.Init();
+            System.Console.SetOut(console);
             PlayerPrefs.SetString("develop_particle_env", "False");
+            Assert.DoesNotContain("已经初始化过了", log.ToString());
 
             Assert.Same(scene.PsMat, scene.Widgets[0].material);
             Assert.Same(scene.Trail, scene.Ps.trailMaterial);

@@ -85,15 +85,18 @@ namespace NewPoker.Tests
                 GameObject go = new GameObject("http");
                 HttpDispatcher dispatcher = NewDispatcher(go, false);
 
-                dispatcher.Connect(server.Url + "/fail?", server.Url + "/bak?");
+                dispatcher.Connect("http://localhost:" + server.Port + "/fail?", server.Url + "/bak?");
                 dispatcher.GetSocketStatus();
-                DispatcherUtil.SendOtherMsg(5, new KickOutServerDef(), "", 10, 2, "http");
+                DispatcherUtil.SendOtherMsg(5, new KickOutServerDef(), "&o=5", 10, 2, "http");
                 SocketStatusInfo status = Net.NextStatus(dispatcher);
                 Assert.Equal(SocketStatusInfo.SOCKET_NOT_LINK, status.m_strMsgType);
                 SocketDetailInfo detail = (SocketDetailInfo)status.m_content;
                 Assert.Equal(5, detail.reqType);
                 Assert.Contains("500", detail.reqHttpStatus);
                 Assert.Equal(new[] { "/fail", "/fail", "/fail", "/bak?" }, server.Requests.Select(r => r.Substring(4, 5)));
+                // the backup request keeps the extra data and names the main host
+                Assert.EndsWith("&o=5", server.Requests[3].Split(' ')[1]);
+                Assert.Contains("\r\nHost: localhost\r\n", server.Requests[3]);
 
                 dispatcher.ChangeConnect(server.Url + "/slow?", "");
                 dispatcher.GetSocketStatus();
@@ -172,25 +175,28 @@ namespace NewPoker.Tests
         public void SimpleHttpReadsEveryBodyFraming()
         {
             HttpGameServer server = null;
+            CSimpleHttp moved = new CSimpleHttp();
             using (server = new HttpGameServer(path => path == "/moved" ? Tuple.Create(302, server.Url + "/here") :
-                path == "/missing" ? Tuple.Create(404, "") : Tuple.Create(200, "body of " + path)))
+                path == "/missing" ? Tuple.Create(404, "") : Tuple.Create(200, "body of\r\n" + path + " ü")))
             {
                 foreach (HttpGameServer.BodyMode mode in Enum.GetValues(typeof(HttpGameServer.BodyMode)))
                 {
                     server.Mode = mode;
                     CSimpleHttp http = new CSimpleHttp();
                     http.SyncVisit(server.Url + "/here");
-                    Assert.Equal((null, "body of /here", 200), (http.error, http.text, http.StatusCode));
+                    Assert.Equal((null, "body of\r\n/here ü", 200), (http.error, http.text, http.StatusCode));
                 }
                 server.Mode = HttpGameServer.BodyMode.ContentLength;
-                CSimpleHttp moved = new CSimpleHttp();
                 moved.SyncVisit(server.Url + "/moved");
-                Assert.Equal("body of /here", moved.text);
+                Assert.Equal("body of\r\n/here ü", moved.text);
                 CSimpleHttp missing = new CSimpleHttp();
                 missing.SyncVisit(server.Url + "/missing");
                 Assert.Contains("404", missing.error);
                 Assert.True(missing.isDone);
             }
+            // a failed visit on the same object keeps nothing of the last answer
+            moved.SyncVisit(server.Url + "/here");
+            Assert.Equal((true, null), (moved.error != null, moved.text));
         }
     }
 }

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using New.PokerCommon.BaseBusiness;
 using New.PokerCommon.Model.Msg;
 using New.PokerCommon.MsgIntercept;
@@ -113,6 +116,26 @@ namespace NewPoker.Tests
                 Assert.Equal(1, ValueOf(Net.NextMsg(dispatcher)));
                 Assert.Equal((int)CommandMsgType.MSG_C2C_KEEPALIVE, Wire.TypeOf(server.Received.Single()));
                 dispatcher.Close();
+
+                // with no intranet host, ChangeConnect tunnels to the new server; this proxy answers in HTTP/1.1
+                TcpListener proxy11 = new TcpListener(IPAddress.Loopback, 0);
+                proxy11.Start();
+                SocketDispatcher direct = Linked("sock", server.Port);
+                direct.SetProxyServerInfo(new List<string> { "127.0.0.1" }, new List<uint> { (uint)((IPEndPoint)proxy11.LocalEndpoint).Port }, "127.0.0.1", server.Port);
+                direct.ChangeConnect("127.0.0.1", (uint)iClosedPort, "", 0);
+                Frames.Until(proxy11.Pending);
+                using (TcpClient tunnel = proxy11.AcceptTcpClient())
+                {
+                    byte[] buf = new byte[256];
+                    string strRequest = Encoding.ASCII.GetString(buf, 0, tunnel.GetStream().Read(buf, 0, buf.Length));
+                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                    tunnel.GetStream().Write(answer, 0, answer.Length);
+                    Assert.StartsWith("CONNECT 127.0.0.1:" + iClosedPort + " ", strRequest);
+                    Assert.Equal(new[] { SocketStatusInfo.SOCKET_NORMAL, SocketStatusInfo.SOCKET_PROXY, SocketStatusInfo.SOCKET_LINK_SUCCESS },
+                        new[] { Net.NextStatus(direct), Net.NextStatus(direct), Net.NextStatus(direct) }.Select(st => st.m_strMsgType));
+                }
+                direct.Close();
+                proxy11.Stop();
             }
         }
 
@@ -128,6 +151,9 @@ namespace NewPoker.Tests
                 Assert.Equal(SocketStatusInfo.SOCKET_NOT_LINK, Net.NextStatus(dispatcher).m_strMsgType);
                 Frames.For(300);
                 Assert.Null(dispatcher.GetSocketStatus());
+                // after the server closed, a plain Connect links again
+                dispatcher.Connect("127.0.0.1", (uint)second.Port, null);
+                Assert.Equal(SocketStatusInfo.SOCKET_LINK_SUCCESS, Net.NextStatus(dispatcher).m_strMsgType);
 
                 dispatcher.ChangeConnect("127.0.0.1", (uint)second.Port, "", 0);
                 Assert.Equal(SocketStatusInfo.SOCKET_NORMAL, Net.NextStatus(dispatcher).m_strMsgType);

@@ -48,6 +48,9 @@ namespace NewPoker.Tests
             GDUtil.init(null, null, null, true, "lobby");
             Assert.Equal(5, GDUtil.myPlay.m_iUserID);
             Assert.Same(lobbyParams, GDUtil.globalParams);
+            Assert.Equal(typeof(FactoryPlayerNode), GDUtil.getPlayerType());
+            GDUtil.ResetTableItem();
+            Assert.IsType<FactoryTableItem>(GDUtil.tableItem);
             Assert.Equal(2, new[] { "lobby", "room" }.Count(GDUtil.myPlayAll.ContainsKey));
             GDUtil.init(null, null, null, true, "room");
             Assert.IsType<FactoryPlayerNode>(GDUtil.myPlay);

@@ -215,13 +215,11 @@ namespace New.PokerCommon.Net
     {
       if (NeedReSend())
       {
-        // The backup request drops otherData, which the first request included.
-        m_strReqMsg = m_strURL2 + m_strMsg;
+        m_strReqMsg = m_strURL2 + m_strMsg + m_otherData;
         m_cSimpleHttp = null;
-        Send();
-        // The flag is set after Send, so this Send still uses Dplus and not the Host header. The
-        // flag affects only resends made later through IsLoaded.
+        // Set before Send, so the backup request goes to its own host with the main Host header.
         m_bRetry = true;
+        Send();
       }
     }
 

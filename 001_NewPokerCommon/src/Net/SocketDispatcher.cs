@@ -402,6 +402,9 @@ namespace New.PokerCommon.Net
       
       // 设置内网代理
 
+      // An empty intranet host makes the new server the proxy's target.
+      m_strIp = strHost;
+      m_iPort = iPort;
       SetProxyServerInfo(m_lisProxyIp, m_lisProxyPort, strIntranetHost, (int)iIntranetPort);
       // 重置代理初次连接状态  初次链接不走代理
       RestProxy();
@@ -512,6 +515,8 @@ namespace New.PokerCommon.Net
       // here.
       if (m_bConnect)
       {
+        // Cleared so a later Connect links again.
+        m_bConnect = false;
                 SocketStatusInfo statusInfo = new SocketStatusInfo(SocketStatusInfo.SOCKET_NOT_LINK,
                             new SocketDetailInfo("异常关闭", 0, ""));
                 m_queSocketExp.Enqueue(statusInfo);

@@ -92,6 +92,8 @@ namespace New.PokerCommon.Net {
 
 				m_bIsDone = false;
 				m_strError = null;
+				m_sBytes = null;
+				StatusCode = 0;
 				m_sTcpClient = new TcpClient();
 				string host;
 				int port;
@@ -154,6 +156,9 @@ namespace New.PokerCommon.Net {
 				
 			} catch (Exception ex) {
 				m_strError = "Exception: " + ex.Message;
+				TcpClient client = m_sTcpClient;
+				if (client != null)
+					client.Close();
 			}
 			m_bIsDone = true;
 			return m_sBytes;
@@ -165,8 +170,8 @@ namespace New.PokerCommon.Net {
 		public void AsyncVisit(string url) {
 			AsyncLogic asyncLogic = new AsyncLogic(asyncSendHttp);
 			AsyncCallback callback = new AsyncCallback(asyncCallbackMethod);
-			asyncLogic.BeginInvoke(url, callback, asyncLogic);
 			m_bCancelAsync = false;
+			asyncLogic.BeginInvoke(url, callback, asyncLogic);
 		}
 		
 		/// <summary>
@@ -239,7 +244,18 @@ namespace New.PokerCommon.Net {
 					try {
 						int len = int.Parse(match.Value, System.Globalization.NumberStyles.AllowHexSpecifier);
 						if (len > 0)
-							result += chuncRead.ReadLine();
+						{
+							// The data may hold line breaks, so it is read up to its byte length; a char
+							// takes at most 3 bytes, so each read stays within the chunk.
+							string chunk = "";
+							for (int left = len; left > 0 && chuncRead.Peek() > -1; left = len - Encoding.GetByteCount(chunk))
+							{
+								char[] part = new char[Math.Max(1, left / 3)];
+								chunk += new string(part, 0, chuncRead.ReadBlock(part, 0, part.Length));
+							}
+							result += chunk;
+							chuncRead.ReadLine();
+						}
 					} catch (Exception ex) {
 						Debug.Log("ParseResponseHeader:" + ex.Message);
 					}

@@ -120,8 +120,11 @@ namespace New.PokerCommon.Resource
                 // The dependency file sits beside the folder that contains "data/"; if the path
                 // has no "data/", LastIndexOf returns -1 and Substring throws.
                 string fileContent = m_strAssetBundlePath.Substring(0, m_strAssetBundlePath.LastIndexOf("data/")) + "file_game.dat";
-                fileContent = fileContent.Replace("/", "\\");
-                fileContent = fileContent.Replace("file:\\\\", "file://");
+                if (Path.DirectorySeparatorChar == '\\')
+                {
+                    fileContent = fileContent.Replace("/", "\\");
+                    fileContent = fileContent.Replace("file:\\\\", "file://");
+                }
 
                 string m_strDependancyFile = File.ReadAllText(fileContent);
 
@@ -270,8 +273,11 @@ namespace New.PokerCommon.Resource
             }
 
             string path = m_strAssetBundlePath + m_lisLoadAssetPath[m_iCurLoadIndex]+".dat";
-            path = path.Replace("/", "\\");
-            path = path.Replace("file:\\\\", "file://");
+            if (Path.DirectorySeparatorChar == '\\')
+            {
+                path = path.Replace("/", "\\");
+                path = path.Replace("file:\\\\", "file://");
+            }
             // A missing bundle file is skipped but still counts toward progress.
             if (!File.Exists(path))
             {
@@ -284,6 +290,8 @@ namespace New.PokerCommon.Resource
             }
             AssetBundle assetBundle = AssetBundle.LoadFromFile(path);
             Object obj = assetBundle.mainAsset;
+            // The asset outlives its bundle, so the bundle can be loaded again later.
+            assetBundle.Unload(false);
             // Assets are cached under the unprefixed path, the same key form the removal loop in
             // ProcessLoadedAsset checks.
             path = m_lisLoadAssetPath[m_iCurLoadIndex].Replace("Resources/" + AssetUtil.resRelativeDir, "");

@@ -54,12 +54,10 @@ namespace New.PokerCommon.Resource
             // With no resolver, external entities and DTDs are not fetched.
             xmlDoc.XmlResolver = null;
             xmlDoc.LoadXml(xmlContent);
-            XmlNodeList xmlNodeLists = xmlDoc.SelectSingleNode("documents").ChildNodes;
+            XmlNodeList xmlNodeLists = xmlDoc.SelectSingleNode("documents").SelectNodes("*");
             XmlElement currentScene = null;
             foreach (XmlNode xns in xmlNodeLists)
             {
-                // The cast throws if a direct child of "documents" is a comment or any other
-                // non-element node.
                 XmlElement xe = (XmlElement)xns;
                 if (xe.GetAttribute("name") == m_strSceneName)
                 {
@@ -72,7 +70,7 @@ namespace New.PokerCommon.Resource
                 // An unknown scene name gives an empty list, but the scan still counts as done.
                 return;
             }
-            XmlNodeList prefabNodeList = currentScene.ChildNodes;
+            XmlNodeList prefabNodeList = currentScene.SelectNodes("*");
             foreach (XmlNode xns1 in prefabNodeList)
             {
                 XmlElement xe1 = (XmlElement)xns1;

@@ -23,8 +23,12 @@ namespace New.PokerCommon.Resource
             // Init must run before ScanningAssert; it builds the bundle path from the asset root.
             m_strFileName = AssetUtil.GetAssetPath() + "Resources/" + AssetUtil.resRelativeDir + strFileName + ".dat";
             m_strSceneName = strSceneName;
-            m_strFileName = m_strFileName.Replace("/", "\\");
-            m_strFileName = m_strFileName.Replace("file:\\\\", "file://");
+            // Backslashes only where they are the separator; Android and iOS paths keep their slashes.
+            if (System.IO.Path.DirectorySeparatorChar == '\\')
+            {
+                m_strFileName = m_strFileName.Replace("/", "\\");
+                m_strFileName = m_strFileName.Replace("file:\\\\", "file://");
+            }
 
         }
         public void ScanningAssert()
@@ -57,7 +61,7 @@ namespace New.PokerCommon.Resource
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
             xmlDoc.LoadXml(xmlContent);
-            XmlNodeList xmlNodeLists = xmlDoc.SelectSingleNode("documents").ChildNodes;
+            XmlNodeList xmlNodeLists = xmlDoc.SelectSingleNode("documents").SelectNodes("*");
             XmlElement currentScene = null;
             foreach (XmlNode xns in xmlNodeLists)
             {
@@ -72,7 +76,7 @@ namespace New.PokerCommon.Resource
             {
                 return;
             }
-            XmlNodeList prefabNodeList = currentScene.ChildNodes;
+            XmlNodeList prefabNodeList = currentScene.SelectNodes("*");
             foreach (XmlNode xns1 in prefabNodeList)
             {
                 XmlElement xe1 = (XmlElement)xns1;

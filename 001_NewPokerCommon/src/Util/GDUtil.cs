@@ -159,10 +159,9 @@ namespace New.PokerCommon.Util
                        (tableType != _dicTableItem[name].GetType()))
                 {
                     _dicTableItem[name] = (FactoryTableItem)Activator.CreateInstance(tableType);
-                    // The type is recorded only when an instance is created. If an existing entry
-                    // is reused, the type recorded by an earlier init stays.
-                    GDUtil.tableItemClass = tableType;
                 }
+                // Recorded for a reused entry too, so the Reset methods build this scene's type.
+                GDUtil.tableItemClass = tableType;
             }
             else
             {
@@ -188,8 +187,8 @@ namespace New.PokerCommon.Util
                        (globalParamsType != _dicGlobalParams[name].GetType()))
                 {
                     _dicGlobalParams[name] = (FactoryGlobalParams)Activator.CreateInstance(globalParamsType);
-                    GDUtil.globalParamsClass = globalParamsType;
                 }
+                GDUtil.globalParamsClass = globalParamsType;
             }
             else
             {
@@ -216,8 +215,8 @@ namespace New.PokerCommon.Util
                        (playType != _dicPlayerNode[name].GetType()))
                 {
                     _dicPlayerNode[name] = (FactoryPlayerNode)Activator.CreateInstance(playType);
-                    GDUtil.playerClass = playType;
                 }
+                GDUtil.playerClass = playType;
             }
             else
             {

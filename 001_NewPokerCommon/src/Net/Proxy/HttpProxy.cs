@@ -42,7 +42,7 @@ namespace New.PokerCommon.Net.Proxy
             {
                 return 2;
             }
-            else if(receiveStr.Contains("HTTP/1.0 200 Connection established"))
+            else if(System.Text.RegularExpressions.Regex.IsMatch(receiveStr, @"^HTTP/1\.[01] 200\b"))
             {
                 m_bSuccess =true;
                 return 1;

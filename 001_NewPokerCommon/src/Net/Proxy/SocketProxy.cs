@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
 
@@ -92,7 +93,7 @@ namespace New.PokerCommon.Net.Proxy {
 					}
 					if (1 == m_lProxyState) {
                         byBuf = System.Text.Encoding.UTF8.GetBytes( lpszReturnBuf);
-                        CopyData(m_szProxyBuff, byBuf, 2 - m_lBuffPos, m_lBuffPos);
+                        CopyData(m_szProxyBuff, byBuf, Math.Min(lLength, 2 - m_lBuffPos), m_lBuffPos);
 						m_lBuffPos += lLength;
 						if (2 > m_lBuffPos) {
 							lRet = -3;
@@ -115,7 +116,7 @@ namespace New.PokerCommon.Net.Proxy {
                                 CopyData(m_szProxyBuff, byBuf, m_lDestHostLen, lRet);
 								lRet += m_lDestHostLen;
 							}
-							byBuf = BitConverter.GetBytes(m_nDestPort);
+							byBuf = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short) m_nDestPort));
 							CopyData(m_szProxyBuff, byBuf, 2, lRet);
 							lRet += 2;
 							m_lBuffPos = 0;
@@ -126,7 +127,7 @@ namespace New.PokerCommon.Net.Proxy {
 							for (int iLoop = 0; iLoop < byBuf.Length; iLoop++) {
                                 m_szProxyBuff[iLoop] = byBuf[iLoop];
                             }
-							m_szProxyBuff[0] = 0x05;
+							m_szProxyBuff[0] = 0x01;
 							m_szProxyBuff[1] = (byte) m_lAuthUserLen;
 							m_szProxyBuff[2 + m_lAuthUserLen] = (byte) m_lAuthPwdLen;
 							lRet = 3 + m_lAuthUserLen + m_lAuthPwdLen;
@@ -137,12 +138,12 @@ namespace New.PokerCommon.Net.Proxy {
 						}
 					} else if (2 == m_lProxyState) {
                         byBuf = System.Text.Encoding.UTF8.GetBytes(lpszReturnBuf);
-                        CopyData(m_szProxyBuff, byBuf, 2 - m_lBuffPos, m_lBuffPos);
+                        CopyData(m_szProxyBuff, byBuf, Math.Min(lLength, 2 - m_lBuffPos), m_lBuffPos);
 						m_lBuffPos += lLength;
 						if (2 > m_lBuffPos) {
 							lRet = -3;
 						} else if (0xff == m_szProxyBuff[1]
-								|| !(0x05 == m_szProxyBuff[0])) {
+								|| !(0x01 == m_szProxyBuff[0])) {
 							lRet = -1;
 						} else {
 							//判断认证是否通过
@@ -165,7 +166,7 @@ namespace New.PokerCommon.Net.Proxy {
                                 CopyData(m_szProxyBuff, byBuf, m_lDestHostLen, lRet);
 								lRet += m_lDestHostLen;
 							}
-							byBuf = BitConverter.GetBytes(m_nDestPort);
+							byBuf = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short) m_nDestPort));
 							CopyData(m_szProxyBuff, byBuf, 2, lRet);
 							lRet += 2;
 							m_lBuffPos = 0;
@@ -174,7 +175,7 @@ namespace New.PokerCommon.Net.Proxy {
 					} else if (3 == m_lProxyState) {
 						byBuf = System.Text.Encoding.UTF8.GetBytes(
 								lpszReturnBuf);
-						CopyData(m_szProxyBuff, byBuf, 10 - m_lBuffPos,
+						CopyData(m_szProxyBuff, byBuf, Math.Min(lLength, 10 - m_lBuffPos),
 								m_lBuffPos);
 						m_lBuffPos += lLength;
 						if (10 > m_lBuffPos) {
@@ -198,7 +199,7 @@ namespace New.PokerCommon.Net.Proxy {
 					lRet = 9;
 					m_szProxyBuff[0] = 0x04;
 					m_szProxyBuff[1] = (byte) (m_bProxyConnect? 0x01: 0x02);
-					byBuf = BitConverter.GetBytes(m_nDestPort);
+					byBuf = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short) m_nDestPort));
 					CopyData(m_szProxyBuff, byBuf, 2, 2);
 					if (0 != m_lDestHostLen) {
 						m_szProxyBuff[4] = 0;
@@ -206,7 +207,8 @@ namespace New.PokerCommon.Net.Proxy {
 						m_szProxyBuff[6] = 0;
 						m_szProxyBuff[7] = 1;
 						byBuf = System.Text.Encoding.UTF8.GetBytes(m_szDestHost);
-						CopyData(m_szProxyBuff, byBuf, m_lDestHostLen + 1, 9);
+						CopyData(m_szProxyBuff, byBuf, m_lDestHostLen, 9);
+						m_szProxyBuff[9 + m_lDestHostLen] = 0;
 						lRet += m_lDestHostLen + 1;
 					} else {
 						byBuf = BitConverter.GetBytes((UInt32)m_ulDestAddress);
@@ -221,7 +223,7 @@ namespace New.PokerCommon.Net.Proxy {
 					}
 					if (1 == m_lProxyState) {
                         byBuf = System.Text.Encoding.UTF8.GetBytes(lpszReturnBuf);
-                        CopyData(m_szProxyBuff, byBuf, 8 - m_lBuffPos, m_lBuffPos);
+                        CopyData(m_szProxyBuff, byBuf, Math.Min(lLength, 8 - m_lBuffPos), m_lBuffPos);
 						m_lBuffPos += lLength;
                         if (8 > m_lBuffPos)
                         {
@@ -285,7 +287,7 @@ namespace New.PokerCommon.Net.Proxy {
                         CopyData(m_szProxyBuff, byBuf, lLength, m_lBuffPos);
 						m_lBuffPos += lLength;
 						m_szProxyBuff[m_lBuffPos] = 0;
-						String szOut = System.Text.Encoding.UTF8.GetString(m_szProxyBuff);
+						String szOut = System.Text.Encoding.UTF8.GetString(m_szProxyBuff, 0, (int) m_lBuffPos);
 						if (szOut.IndexOf("\r\n\r\n") == -1) {
 							lRet = -3;
 						} else {

@@ -400,9 +400,8 @@ namespace Common.UITool {
                 list.Add(render);
             }
 
-            if (list.Count > 0) {
-                m_renderers = list.ToArray();
-            }
+            // An empty list clears the old renderers, which may have been destroyed.
+            m_renderers = list.Count > 0 ? list.ToArray() : null;
         }
 
         private void GetRenders(Transform trans, List<Renderer> list) {

@@ -118,21 +118,24 @@ namespace Games_Logic.Common.UITool
         /// </summary>
         public override void Restore()
         {
+            // Copies made outside origin mode are destroyed; in both modes the widget lets go of
+            // its material so Init can run again.
             if (material && !m_EnableOriginMatMode)
             {
-                material = null;
+                Destroy(material);
             }
+            material = null;
 
             if (m_trailMat && !m_EnableOriginMatMode)
             {
-                m_trailMat = null;
+                Destroy(m_trailMat);
             }
+            m_trailMat = null;
 
             if (m_originMat)
             {
                 var array = m_particleSystemRenderer.sharedMaterials;
-                // Always writes slot 0, whatever slot Init was given.
-                array[0] = m_originMat;
+                array[m_matIndex] = m_originMat;
                 m_particleSystemRenderer.sharedMaterials = array;
                 m_particleSystemRenderer.materials = array;
                 m_originMat = null;

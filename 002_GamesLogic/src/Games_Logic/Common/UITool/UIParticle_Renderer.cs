@@ -90,8 +90,9 @@ namespace Games_Logic.Common.UITool
         {
             if (material && !m_EnableOriginMatMode)
             {
-                material = null;
+                Destroy(material);
             }
+            material = null;
 
             if (m_originMat)
             {
