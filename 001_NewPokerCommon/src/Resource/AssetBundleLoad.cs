@@ -120,11 +120,7 @@ namespace New.PokerCommon.Resource
                 // The dependency file sits beside the folder that contains "data/"; if the path
                 // has no "data/", LastIndexOf returns -1 and Substring throws.
                 string fileContent = m_strAssetBundlePath.Substring(0, m_strAssetBundlePath.LastIndexOf("data/")) + "file_game.dat";
-                if (Path.DirectorySeparatorChar == '\\')
-                {
-                    fileContent = fileContent.Replace("/", "\\");
-                    fileContent = fileContent.Replace("file:\\\\", "file://");
-                }
+                fileContent = AssetUtil.ToFilePath(fileContent);
 
                 string m_strDependancyFile = File.ReadAllText(fileContent);
 
@@ -273,11 +269,7 @@ namespace New.PokerCommon.Resource
             }
 
             string path = m_strAssetBundlePath + m_lisLoadAssetPath[m_iCurLoadIndex]+".dat";
-            if (Path.DirectorySeparatorChar == '\\')
-            {
-                path = path.Replace("/", "\\");
-                path = path.Replace("file:\\\\", "file://");
-            }
+            path = AssetUtil.ToFilePath(path);
             // A missing bundle file is skipped but still counts toward progress.
             if (!File.Exists(path))
             {

@@ -23,12 +23,7 @@ namespace New.PokerCommon.Resource
             // Init must run before ScanningAssert; it builds the bundle path from the asset root.
             m_strFileName = AssetUtil.GetAssetPath() + "Resources/" + AssetUtil.resRelativeDir + strFileName + ".dat";
             m_strSceneName = strSceneName;
-            // Backslashes only where they are the separator; Android and iOS paths keep their slashes.
-            if (System.IO.Path.DirectorySeparatorChar == '\\')
-            {
-                m_strFileName = m_strFileName.Replace("/", "\\");
-                m_strFileName = m_strFileName.Replace("file:\\\\", "file://");
-            }
+            m_strFileName = AssetUtil.ToFilePath(m_strFileName);
 
         }
         public void ScanningAssert()

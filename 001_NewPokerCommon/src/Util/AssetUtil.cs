@@ -47,6 +47,20 @@ namespace New.PokerCommon.Util
         public static Dictionary<int, Dictionary<string, AssetBundle>> m_dicAssetBundle = new Dictionary<int, Dictionary<string, AssetBundle>>();
 
         /// <summary>
+        /// Turns a bundle path into a file path: backslashes only where they are the separator, so
+        /// Android and iOS paths keep their slashes.
+        /// </summary>
+        public static string ToFilePath(string strPath)
+        {
+            if (System.IO.Path.DirectorySeparatorChar == '\\')
+            {
+                strPath = strPath.Replace("/", "\\");
+                strPath = strPath.Replace("file:\\\\", "file://");
+            }
+            return strPath;
+        }
+
+        /// <summary>
         /// 返回存放Bundle 的文件路径【相关文件路径需要再对应平台的基础上添加子路径】
         /// </summary>
         /// <returns></returns>

@@ -160,14 +160,13 @@ namespace New.PokerCommon.Util
                 {
                     _dicTableItem[name] = (FactoryTableItem)Activator.CreateInstance(tableType);
                 }
-                // Recorded for a reused entry too, so the Reset methods build this scene's type.
-                GDUtil.tableItemClass = tableType;
             }
             else
             {
                 _dicTableItem[name] = (FactoryTableItem)Activator.CreateInstance(tableType);
-                GDUtil.tableItemClass = tableType;
             }
+            // Recorded for a reused entry too, so the Reset methods build this scene's type.
+            GDUtil.tableItemClass = tableType;
 
             //初始化globalParams
             Type globalParamsType = null;
@@ -188,13 +187,12 @@ namespace New.PokerCommon.Util
                 {
                     _dicGlobalParams[name] = (FactoryGlobalParams)Activator.CreateInstance(globalParamsType);
                 }
-                GDUtil.globalParamsClass = globalParamsType;
             }
             else
             {
                 _dicGlobalParams[name] = (FactoryGlobalParams)Activator.CreateInstance(globalParamsType);
-                GDUtil.globalParamsClass = globalParamsType;
             }
+            GDUtil.globalParamsClass = globalParamsType;
             
 
             //初始化FactoryPlayerNode
@@ -216,13 +214,12 @@ namespace New.PokerCommon.Util
                 {
                     _dicPlayerNode[name] = (FactoryPlayerNode)Activator.CreateInstance(playType);
                 }
-                GDUtil.playerClass = playType;
             }
             else
             {
                 _dicPlayerNode[name] = (FactoryPlayerNode)Activator.CreateInstance(playType);
-                GDUtil.playerClass = playType;
             }
+            GDUtil.playerClass = playType;
             
 
             //判断域类有没有实现ISyncData接口，如果实现了，则同步上一个场景的数据
