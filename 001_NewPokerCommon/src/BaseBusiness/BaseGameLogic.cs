@@ -189,7 +189,7 @@ namespace New.PokerCommon.BaseBusiness
             // added. Example: high 0x00000001 and low 0x00000002 give 0x0000000100000002 =
             // 4294967298. If the halves are swapped or the shift is dropped, the balance will be
             // badly wrong.
-            playNode.m_iMoney = HostToNetworkOrder(tmpAuthenRes.PlayerInfo.iMoneyHigh); ;
+            playNode.m_iMoney = HostToNetworkOrder(tmpAuthenRes.PlayerInfo.iMoneyHigh);
             playNode.m_iMoney = (playNode.m_iMoney << 32) + HostToNetworkOrder(tmpAuthenRes.PlayerInfo.iMoneyLow);
             playNode.m_iTableNum = tmpAuthenRes.PlayerInfo.cTableNum;
             playNode.m_iTableNumExtra = tmpAuthenRes.PlayerInfo.cTableNumExtra;

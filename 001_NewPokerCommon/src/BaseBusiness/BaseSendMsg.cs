@@ -20,7 +20,7 @@ namespace New.PokerCommon.BaseBusiness
             // wraps silently.
             authenReq.cRoomNum = (byte)GDUtil.globalParams.m_iRoomNum;
             authenReq.cLoginType = (byte)GDUtil.globalParams.m_iLoginType;
-            authenReq.cNetFlag = (byte)0;
+            authenReq.cNetFlag = 0;
             // HostToNetworkOrder flips these two ints to big-endian here, unlike JJBaseSendMsg,
             // which assigns the same ids unconverted; keep each format's byte order as it is.
             authenReq.iServerID = System.Net.IPAddress.HostToNetworkOrder(GDUtil.globalParams.m_iServerId);
@@ -93,11 +93,9 @@ namespace New.PokerCommon.BaseBusiness
             // Type 0 marks the first sync sample; SendTestSecond answers with type 2.
             testNetMsg.cType = 0;
 
-            DateTime time;
-            time = new DateTime();
             // The base time is parsed with the current culture; both time-sync methods must use
             // the same base or their difference is meaningless.
-            time = Convert.ToDateTime("1971-01-01 08:00:00");
+            DateTime time = Convert.ToDateTime("1971-01-01 08:00:00");
             // Milliseconds elapsed since the fixed local base time, truncated to 32 bits. For
             // example, 1.5 seconds after that instant gives 1500. The UInt32 cast wraps once the
             // count passes about 49.7 days' worth of milliseconds.
@@ -115,9 +113,7 @@ namespace New.PokerCommon.BaseBusiness
         {
             TestNetMsgDef testNetMsg = new TestNetMsgDef();
 
-            DateTime time;
-            time = new DateTime();
-            time = Convert.ToDateTime("1971-01-01 08:00:00");
+            DateTime time = Convert.ToDateTime("1971-01-01 08:00:00");
             // Computed the same way as in SendTestNet, so the subtraction below yields the round
             // trip in milliseconds.
             UInt32 second = (UInt32)((DateTime.Now.Ticks - time.Ticks) / 10000);

@@ -1,6 +1,5 @@
 using New.PokerCommon.Model.Msg;
 using New.PokerCommon.Util;
-using New.PokerCommon.Util;
 
 namespace New.PokerCommon.BaseBusiness
 {

@@ -142,10 +142,9 @@ namespace New.PokerCommon.Music
             AudioClip clip = GetAudio(effMusic);
             if (clip != null)
             {
-                AudioSource source = m_effAudio;
                 // PlayOneShot overlaps with any clip already playing on this source and ignores
                 // loop.
-                source.PlayOneShot(clip);
+                m_effAudio.PlayOneShot(clip);
             }
         }
 
@@ -157,8 +156,7 @@ namespace New.PokerCommon.Music
             AudioClip clip = GetAudioAbsolute(effMusic);
             if (clip != null)
             {
-                AudioSource source = m_effAudio;
-                source.PlayOneShot(clip);
+                m_effAudio.PlayOneShot(clip);
             }
         }
 
@@ -189,8 +187,7 @@ namespace New.PokerCommon.Music
 
         public static void Mute2DEffMusic(bool bMute)
         {
-            AudioSource source = m_effAudio;
-            source.mute = bMute;
+            m_effAudio.mute = bMute;
         }
 
         public static bool IsPlaying2DEffMusic()

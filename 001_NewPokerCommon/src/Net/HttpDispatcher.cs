@@ -154,7 +154,7 @@ namespace New.PokerCommon.Net
             for (int i = 0; i < other.Count; i++)
             {
                 other[i].CopyTo(reByte, iIndex);
-                iIndex += other[i].Length; ;
+                iIndex += other[i].Length;
             }
             byte[] encBytes = m_aesDec.Encrypt(reByte);
             string strPack = m_httpDataPack.Pack(encBytes);

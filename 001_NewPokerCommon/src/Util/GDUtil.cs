@@ -225,7 +225,7 @@ namespace New.PokerCommon.Util
             //判断域类有没有实现ISyncData接口，如果实现了，则同步上一个场景的数据
             if (playType.GetInterface("ISyncData") != null)
             {                
-                ((_dicPlayerNode[name] as ISyncData)).SyncData(_strLastSceneName);
+                (_dicPlayerNode[name] as ISyncData).SyncData(_strLastSceneName);
             }
 
             // Must run last so that the next init's SyncData receives this scene's name.
