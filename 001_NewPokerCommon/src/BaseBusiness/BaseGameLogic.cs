@@ -128,11 +128,11 @@ namespace New.PokerCommon.BaseBusiness
                 //牛牛发言的消息
                 case (int)MSG_TYPE.MSG_BULL_NONCE:
                     {
-                        // The parsed notice is forwarded unchanged as "bullMessage" on the main
+                        // The parsed notice is forwarded unchanged as BULL_MESSAGE on the main
                         // game key.
                         BullNotice msg = XConvert.ToObject<BullNotice>(pMsg);
                         Debug.Log("HandleGameLogic");
-                        InsideMsgUtil.SendInsideMsg("bullMessage", msg, GDUtil.globalParams.m_strKey);
+                        InsideMsgUtil.SendInsideMsg(BulletGameLogic.BULL_MESSAGE, msg, GDUtil.globalParams.m_strKey);
                     }
                     break;
                 default:

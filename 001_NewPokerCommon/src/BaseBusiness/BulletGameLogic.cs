@@ -5,6 +5,7 @@ using New.PokerCommon.Model.Msg;
 using New.PokerCommon.Util;
 using New.PokerCommon.Model.GlobalData;
 using New.PokerCommon.Net;
+using New.PokerCommon.Net.Interface;
 using New.PokerCommon.MsgIntercept.Interface;
 
 namespace New.PokerCommon.BaseBusiness
@@ -37,7 +38,7 @@ namespace New.PokerCommon.BaseBusiness
         {
             switch (strMsgType)
             {
-                case "socketLinkSuccess":
+                case SocketStatusInfo.SOCKET_LINK_SUCCESS:
                     m_bLinkSuccess = true;
                     break;
             }

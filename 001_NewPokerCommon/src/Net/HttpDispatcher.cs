@@ -64,7 +64,7 @@ namespace New.PokerCommon.Net
                 UrlUtil.ParseUrl(m_strURL, out strHost, out nPort, out strPathAndQuery);
                 m_lisDplusIPS.Clear();
                 m_lisDplusIPS.Add(strHost);
-                SocketStatusInfo status = new SocketStatusInfo("socketLinkSuccess", m_strURL);
+                SocketStatusInfo status = new SocketStatusInfo(SocketStatusInfo.SOCKET_LINK_SUCCESS, m_strURL);
                 m_queSocketExp.Enqueue(status);
             }
             else
@@ -259,7 +259,7 @@ namespace New.PokerCommon.Net
                     i--;
                     //status
                     SocketDetailInfo status = new SocketDetailInfo("连接失败 ", httpReq.GetMsgType(), httpReq.GetError());
-                    SocketStatusInfo statusMsg = new SocketStatusInfo("socketNotLink", status);
+                    SocketStatusInfo statusMsg = new SocketStatusInfo(SocketStatusInfo.SOCKET_NOT_LINK, status);
                     m_queSocketExp.Enqueue(statusMsg);
                     break;
                 }
@@ -274,7 +274,7 @@ namespace New.PokerCommon.Net
                     m_lisHttpReq.RemoveAt(i);
                     i--;
                     SocketDetailInfo status = new SocketDetailInfo("连接超时", httpReq.GetMsgType(), "0");
-                    SocketStatusInfo statusMsg = new SocketStatusInfo("socketNotLink", status);
+                    SocketStatusInfo statusMsg = new SocketStatusInfo(SocketStatusInfo.SOCKET_NOT_LINK, status);
                     m_queSocketExp.Enqueue(statusMsg);
                     break;
                 }
@@ -291,7 +291,7 @@ namespace New.PokerCommon.Net
                 {
                     //error
                     SocketDetailInfo status = new SocketDetailInfo( "数据为空 ", httpReq.GetMsgType(), "0");
-                    SocketStatusInfo statusMsg = new SocketStatusInfo("socketError", status); 
+                    SocketStatusInfo statusMsg = new SocketStatusInfo(SocketStatusInfo.SOCKET_ERROR, status); 
                     m_queSocketExp.Enqueue(statusMsg);
                     break;
                 }
@@ -306,14 +306,14 @@ namespace New.PokerCommon.Net
                         //error
                         SocketDetailInfo status = new SocketDetailInfo(
                             "数据非法 ", httpReq.GetMsgType(), "0");
-                        SocketStatusInfo statusMsg = new SocketStatusInfo("socketError", status); 
+                        SocketStatusInfo statusMsg = new SocketStatusInfo(SocketStatusInfo.SOCKET_ERROR, status); 
                         m_queSocketExp.Enqueue(statusMsg);
                         break;
                     }
                     byteOld = m_aesDec.Decrypt(byteOld);
                     if (byteOld[0] == 255)
                     {
-                        SocketStatusInfo statusMsg = new SocketStatusInfo("baseErrorInfo", new BaseErrorInfo(byteOld, httpReq.GetMsgType())); 
+                        SocketStatusInfo statusMsg = new SocketStatusInfo(BaseErrorInfo.BASE_ERROR_INFO, new BaseErrorInfo(byteOld, httpReq.GetMsgType())); 
                         m_queSocketExp.Enqueue(statusMsg);
                     }
                     else
@@ -354,7 +354,7 @@ namespace New.PokerCommon.Net
                 string strPathAndQuery = "";
                 UrlUtil.ParseUrl(m_strURL, out strHost, out nPort, out strPathAndQuery);
                 m_lisDplusIPS.Add(strHost);
-                SocketStatusInfo status = new SocketStatusInfo("socketLinkSuccess", m_strURL);
+                SocketStatusInfo status = new SocketStatusInfo(SocketStatusInfo.SOCKET_LINK_SUCCESS, m_strURL);
                 m_queSocketExp.Enqueue(status);
                 CancelInvoke("CheckDPlusLink");
             }
@@ -407,7 +407,7 @@ namespace New.PokerCommon.Net
                     }
                 }
                 CancelInvoke("CheckDPlusLink");
-                SocketStatusInfo status = new SocketStatusInfo("socketLinkSuccess", m_strURL);
+                SocketStatusInfo status = new SocketStatusInfo(SocketStatusInfo.SOCKET_LINK_SUCCESS, m_strURL);
                 Debug.Log("SOCKET_LINK_SUCCESS");
                 m_queSocketExp.Enqueue(status);
             }

@@ -50,7 +50,7 @@ namespace New.PokerCommon.Net
 
         public bool Connect(string strUrl, string strBakUrl)
         {
-            SocketStatusInfo status = new SocketStatusInfo("socketLinkSuccess", strUrl);
+            SocketStatusInfo status = new SocketStatusInfo(SocketStatusInfo.SOCKET_LINK_SUCCESS, strUrl);
             m_queSocketExp.Enqueue(status);
 
             return true;
@@ -58,7 +58,7 @@ namespace New.PokerCommon.Net
 
         public bool Connect(string strHost, UInt32 iPort, AsyncCallback callBack)
         {
-            SocketStatusInfo status = new SocketStatusInfo("socketLinkSuccess", strHost + ":" + iPort.ToString());
+            SocketStatusInfo status = new SocketStatusInfo(SocketStatusInfo.SOCKET_LINK_SUCCESS, strHost + ":" + iPort.ToString());
             m_queSocketExp.Enqueue(status);
             return true;
         }
