@@ -50,7 +50,7 @@ namespace New.PokerCommon.BaseBusiness
 
         private bool m_bInitMyPlayData = false;
 
-        System.Timers.Timer time = new System.Timers.Timer(4000);
+        System.Timers.Timer m_testNetTimer = new System.Timers.Timer(4000);
 
 
         /// <summary>
@@ -60,10 +60,10 @@ namespace New.PokerCommon.BaseBusiness
         public BaseGameLogic()
         {
 
-            time.AutoReset = false;
-            time.Enabled = true;
-            time.Elapsed += new ElapsedEventHandler(sendTestMsg);
-            time.Stop();
+            m_testNetTimer.AutoReset = false;
+            m_testNetTimer.Enabled = true;
+            m_testNetTimer.Elapsed += new ElapsedEventHandler(sendTestMsg);
+            m_testNetTimer.Stop();
         }
 
         public virtual void HandleNetMsg(int bMsgType, byte[] pMsg, int iLen, string strSocketDispatcherKey)
@@ -445,7 +445,7 @@ namespace New.PokerCommon.BaseBusiness
             var playerInfos = this.UnPackPlayerInfo(pMsg, tmpInfoNotice.cPlayerNum, ref iOffset);
 
             //保存之前玩家数量
-            int[] beforUserIds = new int[GDUtil.tableItem.GetMaxPlayerNum()];
+            int[] beforeUserIds = new int[GDUtil.tableItem.GetMaxPlayerNum()];
             int[] afterUserIds = new int[GDUtil.tableItem.GetMaxPlayerNum()];
 
             int[] beforeTableExtras = new int[GDUtil.tableItem.GetMaxPlayerNum()];
@@ -463,7 +463,7 @@ namespace New.PokerCommon.BaseBusiness
                 {
                     // A user ID of 0 marks an empty slot in these snapshots. This means a real
                     // user ID of 0 would be treated as absent.
-                    beforUserIds[i] = GDUtil.tableItem.m_ArrCPlayers[i].m_iUserID;
+                    beforeUserIds[i] = GDUtil.tableItem.m_ArrCPlayers[i].m_iUserID;
                     beforeTableExtras[i] = GDUtil.tableItem.m_ArrCPlayers[i].m_iTableNumExtra;
 
                 }
@@ -534,10 +534,10 @@ namespace New.PokerCommon.BaseBusiness
             //下面检查是否有玩家移除，增加...
 
 
-            for (int i = 0; i < beforUserIds.Length; i++)
+            for (int i = 0; i < beforeUserIds.Length; i++)
             {
 
-                if (beforUserIds[i] == 0 && afterUserIds[i] != 0)
+                if (beforeUserIds[i] == 0 && afterUserIds[i] != 0)
                 {
                     //加入了一个玩家
                     InsideMsgUtil.SendInsideMsg(PLAYER_ADD, i);
@@ -545,7 +545,7 @@ namespace New.PokerCommon.BaseBusiness
                     InsideMsgUtil.SendInsideMsg(PLAYER_ADD_SERVER, afterTableExtras[i]);
 
                 }
-                else if (beforUserIds[i] != 0 && afterUserIds[i] == 0)
+                else if (beforeUserIds[i] != 0 && afterUserIds[i] == 0)
                 {
                     //离开一个玩家
 
@@ -554,7 +554,7 @@ namespace New.PokerCommon.BaseBusiness
                     InsideMsgUtil.SendInsideMsg(PLAYER_REMOVE_SERVER, beforeTableExtras[i]);
 
                 }
-                else if (beforUserIds[i] != afterUserIds[i])
+                else if (beforeUserIds[i] != afterUserIds[i])
                 {
                     //某个位置上玩家变化了
                     //移除后增加...
@@ -835,7 +835,7 @@ namespace New.PokerCommon.BaseBusiness
                 // next test goes out 4 s later. This keeps latency tests repeating.
                 if (playerNode.m_iTableNumExtra == GDUtil.myPlay.m_iTableNumExtra)
                 {
-                    time.Start();
+                    m_testNetTimer.Start();
                 }
             }
         }

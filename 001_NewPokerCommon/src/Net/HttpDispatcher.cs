@@ -32,7 +32,7 @@ namespace New.PokerCommon.Net
 
         private long m_lastListenerRequest = 0;
         private bool m_bStarListener = false;
-        private int m_iInteral = 30;        //每隔xx毫秒查看消息队列 消息的回调不能在线程里面
+        private int m_iInterval = 30;        //每隔xx毫秒查看消息队列 消息的回调不能在线程里面
 
         private List<string> m_lisDplusIPS = new List<string>();
         private IGetIpType m_getIpType = null;
@@ -219,7 +219,7 @@ namespace New.PokerCommon.Net
                 return;
             }
             long ltime = DateTime.UtcNow.Ticks / 10000;
-            if ((ltime - m_lastListenerRequest) > m_iInteral)
+            if ((ltime - m_lastListenerRequest) > m_iInterval)
             {
                 //通知
                 ListenerRequest();

@@ -26,7 +26,7 @@ namespace New.PokerCommon.Resource
         private List<string> m_lisLoadAssetPath = new List<string>();
 
         private int m_iCurLoadIndex = 0;
-        private GameObject m_wearehous;
+        private GameObject m_warehouse;
 
         private bool m_bAlreadyStarScan = false;
 
@@ -42,7 +42,7 @@ namespace New.PokerCommon.Resource
             Application.targetFrameRate = -1;
             m_strAssetBundlePath = AssetUtil.GetAssetPath();
 
-            m_wearehous = warehouse;
+            m_warehouse = warehouse;
             m_assetLoadEvent = assetLoadEvent;
             m_assetScanMode = assetScanMode;
             m_iType = iType;
@@ -53,7 +53,7 @@ namespace New.PokerCommon.Resource
             m_assetScanMode.ScanningAssert();
             // Polls every 0.01s because a scan may finish later than ScanningAssert returns.
             InvokeRepeating("ListenLoadAssetPathFinal", 0.01f, 0.01f);
-            DontDestroyOnLoad(m_wearehous);
+            DontDestroyOnLoad(m_warehouse);
         }
 
         public void SetLisAssetBundle(List<AssetBundle> lisAssetBundle)
@@ -119,14 +119,14 @@ namespace New.PokerCommon.Resource
             {
                 // The dependency file sits beside the folder that contains "data/"; if the path
                 // has no "data/", LastIndexOf returns -1 and Substring throws.
-                string fileContent = m_strAssetBundlePath.Substring(0, m_strAssetBundlePath.LastIndexOf("data/")) + "file_game.dat";
-                fileContent = AssetUtil.ToFilePath(fileContent);
+                string strDependencyPath = m_strAssetBundlePath.Substring(0, m_strAssetBundlePath.LastIndexOf("data/")) + "file_game.dat";
+                strDependencyPath = AssetUtil.ToFilePath(strDependencyPath);
 
-                string m_strDependancyFile = File.ReadAllText(fileContent);
+                string strDependencyText = File.ReadAllText(strDependencyPath);
 
                 // Only lines after the "</files>" line are read; if no such line exists, iBegin
                 // stays 0 and every line is parsed.
-                string[] fileListText = m_strDependancyFile.Split(new char[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
+                string[] fileListText = strDependencyText.Split(new char[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
                 int iBegin = 0;
                 for (int i = 0; i < fileListText.Length; i++)
                 {
@@ -200,15 +200,15 @@ namespace New.PokerCommon.Resource
                 {
                     // Always takes child 0 because reparenting removes it from objParent, which
                     // shifts the rest down.
-                    objParent.transform.GetChild(0).parent = m_wearehous.transform;
+                    objParent.transform.GetChild(0).parent = m_warehouse.transform;
                 }
             }
 
             for (int i = 0; i < m_lisLoadAssetPath.Count; i++)
             {
                 string strName = m_lisLoadAssetPath[i].Replace("Resources/"+AssetUtil.resRelativeDir, "");
-                Object objetPrefab = AssetUtil.GetAsset(m_iType, strName);
-                if (objetPrefab != null)
+                Object objectPrefab = AssetUtil.GetAsset(m_iType, strName);
+                if (objectPrefab != null)
                 {
                     m_lisLoadAssetPath.RemoveAt(i);
                     // Steps back so the element moved into slot i is not skipped.
@@ -292,7 +292,7 @@ namespace New.PokerCommon.Resource
                 // GameObjects are cloned, kept inactive under the persistent warehouse, and
                 // renamed without "(Clone)" so cached names match the source.
                 GameObject go = Object.Instantiate(obj) as GameObject;
-                go.transform.parent = m_wearehous.transform;
+                go.transform.parent = m_warehouse.transform;
                 go.SetActive(false);
                 go.name = go.name.Replace("(Clone)", "");
                 AssetUtil.SetAsset(m_iType, path, go);

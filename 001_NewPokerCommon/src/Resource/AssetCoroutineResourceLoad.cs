@@ -19,11 +19,11 @@ namespace New.PokerCommon.Resource
         private List<string> m_lisLoadAssetPath = new List<string>();
 
         private int m_iCurLoadIndex = 0;
-        private GameObject m_wearehous;
+        private GameObject m_warehouse;
 
         public void StartLoad(IAssetScanMode assetScanMode, List<IAssetScanMode> lisAssetScanMode, IAssetLoadEvent assetLoadEvent, int iType, GameObject warehouse)
         {
-            m_wearehous = warehouse;
+            m_warehouse = warehouse;
             m_assetLoadEvent = assetLoadEvent;
             m_assetScanMode = assetScanMode;
             m_iType = iType;
@@ -70,7 +70,7 @@ namespace New.PokerCommon.Resource
             if (obj is GameObject)
             {
                 GameObject go = Object.Instantiate(obj) as GameObject;
-                go.transform.parent = m_wearehous.transform;
+                go.transform.parent = m_warehouse.transform;
                 go.SetActive(false);
                 go.name = go.name.Replace("(Clone)", "");
                 AssetUtil.SetAsset(m_iType, path, go);

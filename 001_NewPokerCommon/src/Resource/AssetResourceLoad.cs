@@ -20,11 +20,11 @@ namespace New.PokerCommon.Resource
         private int m_iCurScanPathIndex = 0;
 
         private int m_iCurLoadIndex = 0;
-        private GameObject m_wearehous;
+        private GameObject m_warehouse;
 
         public void StartLoad(IAssetScanMode assetScanMode, List<IAssetScanMode> lisAssetScanMode, IAssetLoadEvent assetLoadEvent, int iType, GameObject warehouse)
         {
-            m_wearehous = warehouse;
+            m_warehouse = warehouse;
             m_assetLoadEvent = assetLoadEvent;
             // The main scan is at index 0 and the extra scans follow it in order.
             m_lisAssetScanMode.Add(assetScanMode);
@@ -32,7 +32,7 @@ namespace New.PokerCommon.Resource
             m_iType = iType;
             m_lisAssetScanMode[m_iCurScanPathIndex].ScanningAssert();
             InvokeRepeating("ListenLoadAssetPathFinal", 0.01f, 0.01f);
-            DontDestroyOnLoad(m_wearehous);
+            DontDestroyOnLoad(m_warehouse);
         }
 
 
@@ -79,14 +79,14 @@ namespace New.PokerCommon.Resource
                 for (int i = 0; i < descNumChildren; ++i)
                 {
                     // Index 0 each time, since every reparent shrinks the child list.
-                    objParent.transform.GetChild(0).parent = m_wearehous.transform;
+                    objParent.transform.GetChild(0).parent = m_warehouse.transform;
                 }
             }
 
             for (int i = 0; i < m_lisLoadAssetPath.Count; i++)
             {
-                Object objetPrefab = AssetUtil.GetAsset(m_iType, m_lisLoadAssetPath[i]);
-                if (objetPrefab != null)
+                Object objectPrefab = AssetUtil.GetAsset(m_iType, m_lisLoadAssetPath[i]);
+                if (objectPrefab != null)
                 {
                     // Keys here carry no prefix, unlike in the bundle loader.
                     m_lisLoadAssetPath.RemoveAt(i);
@@ -133,7 +133,7 @@ namespace New.PokerCommon.Resource
             if (obj is GameObject)
             {
                 GameObject go = Object.Instantiate(obj) as GameObject;
-                go.transform.parent = m_wearehous.transform;
+                go.transform.parent = m_warehouse.transform;
                 go.SetActive(false);
                 go.name = go.name.Replace("(Clone)", "");
                 AssetUtil.SetAsset(m_iType, path, go);

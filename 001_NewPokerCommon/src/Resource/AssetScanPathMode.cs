@@ -43,13 +43,13 @@ namespace New.PokerCommon.Resource
         private void scanning(string strPath,string[] strArrNotLoadAssetPath)
         {
             // Subfolders are scanned before this folder's own files, so deeper files come first.
-            string[] strArrFiles = Directory.GetDirectories(strPath);
-            foreach (string str in strArrFiles)
+            string[] strArrDirs = Directory.GetDirectories(strPath);
+            foreach (string str in strArrDirs)
             {
                 scanning(str + "/",strArrNotLoadAssetPath);
             }
 
-            bool isInclued = false;
+            bool isExcluded = false;
             string[] paths = Directory.GetFiles(strPath);
             foreach (string path in paths)
             {
@@ -63,17 +63,17 @@ namespace New.PokerCommon.Resource
                     continue;
                 }
 
-                isInclued = false;
+                isExcluded = false;
                 for (int j = 0; j < strArrNotLoadAssetPath.Length; j++)
                 {
                     if (path.Contains(strArrNotLoadAssetPath[j]))
                     {
-                        isInclued = true;
+                        isExcluded = true;
                         break;
                     }
                 }
 
-                if (isInclued)
+                if (isExcluded)
                 {
                     continue;
                 }

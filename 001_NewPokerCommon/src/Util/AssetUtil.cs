@@ -17,7 +17,7 @@ namespace New.PokerCommon.Util
         /// When set, this callback replaces cache lookup in GetAsset for all types. The iType
         /// argument is then ignored.
         /// </summary>
-        private static GetAssetDelegate s_getAsesetCallback = null;
+        private static GetAssetDelegate s_getAssetCallback = null;
 	
         /// <summary>
         /// PC机存放Bundle路径
@@ -108,7 +108,7 @@ namespace New.PokerCommon.Util
 
         public static void SetGetAssetCallback(GetAssetDelegate callback)
         {
-            s_getAsesetCallback = callback;
+            s_getAssetCallback = callback;
         }
 
         /// <summary>
@@ -119,11 +119,11 @@ namespace New.PokerCommon.Util
         /// <returns></returns>
         public static Object GetAsset(int iType, string strKey)
         {
-            if (s_getAsesetCallback != null)
+            if (s_getAssetCallback != null)
             {
                 // The callback's result is returned even if it is null. The local cache is not
                 // consulted.
-                return s_getAsesetCallback(strKey);
+                return s_getAssetCallback(strKey);
             }
             else
             {

@@ -40,7 +40,7 @@ namespace New.PokerCommon.Util
         /// <param name="strClassNameSpace"></param>
         public static List<IGameLogicMediator> GetMediator(string strClassNameSpace)
         {
-            List<IGameLogicMediator> lsCommands = new List<IGameLogicMediator>();
+            List<IGameLogicMediator> lsMediators = new List<IGameLogicMediator>();
             // Uses the same scan and filter as GetCommand, but for IGameLogicMediator. Each
             // matching type gets one new instance per call.
             foreach (Type t in AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()))
@@ -48,10 +48,10 @@ namespace New.PokerCommon.Util
                 if (t.Namespace == null) continue;
                 if (t.GetInterface(typeof(IGameLogicMediator).FullName) == null) continue;
                 if (!t.Namespace.Contains(strClassNameSpace)) continue;             
-                lsCommands.Add((IGameLogicMediator)Activator.CreateInstance(t));
+                lsMediators.Add((IGameLogicMediator)Activator.CreateInstance(t));
 
             }
-            return lsCommands;
+            return lsMediators;
         }
     }
 }

@@ -60,7 +60,7 @@ namespace Common.UITool {
                 }
             }
 
-            public bool CheckParticleExits()
+            public bool CheckParticleExists()
             {
                 for (var i = 0; i < UIParticles.Count; i++)
                 {
@@ -118,8 +118,8 @@ namespace Common.UITool {
                 m_enableStencilTest = EnableStencilTest;
                 if (m_uiParticleList is not null) {
                     foreach (var uiParticle in
-                        from deptList in m_uiParticleList
-                        from uiParticle in deptList.UIParticles
+                        from depthList in m_uiParticleList
+                        from uiParticle in depthList.UIParticles
                         select uiParticle) {
                         if (m_enableStencilTest) {
                             uiParticle.EnableStencilTest(m_stencilValue, m_stencilComparison);
@@ -210,7 +210,7 @@ namespace Common.UITool {
             {
                 // Groups with no live widgets are dropped and the others are numbered in order
                 // with no gaps.
-                if (m_uiParticleList[i] is null || !m_uiParticleList[i].CheckParticleExits())
+                if (m_uiParticleList[i] is null || !m_uiParticleList[i].CheckParticleExists())
                 {
                     m_uiParticleList.RemoveAt(i);
                     i--;    
@@ -371,9 +371,9 @@ namespace Common.UITool {
         
         private void ClearAllParticle() {
             if (m_uiParticleList is not null) {
-                foreach (var uiParticle in from deptList in m_uiParticleList
-                                           where deptList != null
-                                           from uiParticle in deptList.UIParticles
+                foreach (var uiParticle in from depthList in m_uiParticleList
+                                           where depthList != null
+                                           from uiParticle in depthList.UIParticles
                                            where uiParticle != null
                                            select uiParticle) {
                     uiParticle.Restore();
