@@ -10,7 +10,6 @@ namespace New.PokerCommon.BaseBusiness
     using global::System.Timers;
     using New.PokerCommon.Model.GlobalData;
     using New.PokerCommon.Model.Msg;
-    using global::System;
     using New.PokerUtil;
     using New.PokerCommon.Util;
     using New.PokerCommon.MsgIntercept.Interface;
