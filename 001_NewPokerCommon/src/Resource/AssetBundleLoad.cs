@@ -179,6 +179,14 @@ namespace New.PokerCommon.Resource
         }
 
         /// <summary>
+        /// The cache key of a queued path: the path without the prefix SearchDependAsset gave it.
+        /// </summary>
+        private static string GetAssetKey(string strPath)
+        {
+            return strPath.Replace("Resources/" + AssetUtil.resRelativeDir, "");
+        }
+
+        /// <summary>
         /// Moves the children of the last found cached prefab's parent under the warehouse, drops
         /// paths already cached, then destroys that emptied parent.
         /// </summary>
@@ -187,7 +195,7 @@ namespace New.PokerCommon.Resource
             GameObject objParent = null;
             for (int i = 0; i < m_lisLoadAssetPath.Count; i++)
             {
-                Object objectPrefab = AssetUtil.GetAsset(m_iType, m_lisLoadAssetPath[i].Replace("Resources/"+AssetUtil.resRelativeDir, ""));
+                Object objectPrefab = AssetUtil.GetAsset(m_iType, GetAssetKey(m_lisLoadAssetPath[i]));
                 if (objectPrefab != null && objectPrefab is GameObject && (objectPrefab as GameObject).transform.parent != null)
                 {
                     objParent = (objectPrefab as GameObject).transform.parent.gameObject;
@@ -206,7 +214,7 @@ namespace New.PokerCommon.Resource
 
             for (int i = 0; i < m_lisLoadAssetPath.Count; i++)
             {
-                string strName = m_lisLoadAssetPath[i].Replace("Resources/"+AssetUtil.resRelativeDir, "");
+                string strName = GetAssetKey(m_lisLoadAssetPath[i]);
                 Object objectPrefab = AssetUtil.GetAsset(m_iType, strName);
                 if (objectPrefab != null)
                 {
@@ -286,7 +294,7 @@ namespace New.PokerCommon.Resource
             assetBundle.Unload(false);
             // Assets are cached under the unprefixed path, the same key form the removal loop in
             // ProcessLoadedAsset checks.
-            path = m_lisLoadAssetPath[m_iCurLoadIndex].Replace("Resources/" + AssetUtil.resRelativeDir, "");
+            path = GetAssetKey(m_lisLoadAssetPath[m_iCurLoadIndex]);
             if (obj is GameObject)
             {
                 // GameObjects are cloned, kept inactive under the persistent warehouse, and
