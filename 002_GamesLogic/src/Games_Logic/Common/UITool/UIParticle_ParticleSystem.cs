@@ -82,9 +82,7 @@ namespace Games_Logic.Common.UITool
         {
             if (material)
             {
-                material.SetInt(Stencil, stencilValue);
-                material.SetInt(StencilRef, stencilValue);
-                material.SetInt(StencilComps, (int) compare);
+                SetStencil(material, stencilValue, compare);
             }
 
             if (!m_trailMat)
@@ -92,9 +90,7 @@ namespace Games_Logic.Common.UITool
                 return;
             }
 
-            m_trailMat.SetInt(Stencil, stencilValue);
-            m_trailMat.SetInt(StencilRef, stencilValue);
-            m_trailMat.SetInt(StencilComps, (int) compare);
+            SetStencil(m_trailMat, stencilValue, compare);
         }
 
         public override void DisableStencilTest()

@@ -69,9 +69,7 @@ namespace Games_Logic.Common.UITool
         {
             if (material)
             {
-                material.SetInt(Stencil, stencilValue);
-                material.SetInt(StencilRef, stencilValue);
-                material.SetInt(StencilComps, (int) compare);
+                SetStencil(material, stencilValue, compare);
             }
         }
 

@@ -48,6 +48,15 @@ namespace Games_Logic.Common.UITool.UIParticle {
             }
         }
 
+        /// <summary>
+        /// Writes the stencil value and comparison that EnableStencilTest sets on a material.
+        /// </summary>
+        protected static void SetStencil(Material mat, int stencilValue, CompareFunction compare) {
+            mat.SetInt(Stencil, stencilValue);
+            mat.SetInt(StencilRef, stencilValue);
+            mat.SetInt(StencilComps, (int) compare);
+        }
+
         protected virtual void OnDCRenderQueueChange(int rq) {
             if (material != null) {
                 material.renderQueue = rq;
